@@ -1,0 +1,9 @@
+namespace TACViewerLibrary.TextFileResult
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	internal class TextFileClusteringPlotVM
+	{
+	}
+}
