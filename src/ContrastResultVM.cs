@@ -2,10 +2,6 @@ using TACLibrary.Analysis;
 using TACLibrary.Config;
 using TACResources.Table;
 using TACResources.ViewModels;
-using TACViewerLibrary.Annotation;
-using TACViewerLibrary.AS;
-using TACViewerLibrary.Reporter;
-using TACViewerLibrary.SkippedExons;
 using TACViewerLibrary.Sample;
 
 namespace TACViewerLibrary

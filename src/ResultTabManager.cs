@@ -2,14 +2,7 @@ using TACLibrary;
 using TACLibrary.Config;
 using TACResources.Table;
 using TACResources.ViewModels;
-using TACViewerLibrary.Annotation;
-using TACViewerLibrary.AS;
-using TACViewerLibrary.AS.Annotation;
-using TACViewerLibrary.AS.Event;
-using TACViewerLibrary.AS.ExpressedEvent;
-using TACViewerLibrary.Reporter;
 using TACViewerLibrary.Sample;
-using TACViewerLibrary.SkippedExons;
 
 namespace TACViewerLibrary
 {

@@ -4,7 +4,6 @@ using TACLibrary;
 using TACLibrary.Config;
 using TACResources.Table;
 using TACResources.ViewModels;
-using TACViewerLibrary.Annotation;
 
 namespace TACViewerLibrary
 {

@@ -6,7 +6,6 @@ using TACLibrary.Table;
 using TACViewerLibrary.AltSplice;
 using TACLibrary.Config;
 using TACResources.Table;
-using TACLibrary.Utils;
 using TACLibrary.Analysis;
 
 namespace TACViewerLibrary.AllConditions

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using TACLibrary;
-using TACViewerLibrary.AltVM;
 
 namespace TACViewerLibrary.AltSplice
 {

@@ -1,6 +1,5 @@
 using TACLibrary;
 using TACResources.Table;
-using TACViewerLibrary.Views.PSRView;
 
 namespace TACViewerLibrary.AltSplice
 {

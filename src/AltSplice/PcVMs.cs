@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows;
 
-using PresentationControls;
 
 using HelixToolkit.Wpf;
 
@@ -14,7 +13,6 @@ using TACLibrary.Table;
 
 using TACResources;
 using TACResources.ViewModels;
-using TACViewerLibrary.Controls;
 using TACResources.Table;
 
 namespace TACViewerLibrary.AltSplice

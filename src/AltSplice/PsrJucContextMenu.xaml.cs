@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 
-using TACViewerLibrary.Controls;
 
 using TACLibrary;
 using TACResources;

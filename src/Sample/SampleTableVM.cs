@@ -156,9 +156,9 @@ namespace TACViewerLibrary.Sample
                 using (Stream stream = _tacResult.GetStreamByName("attribute_table.xml"))
                 {
                     TACAttributeTable attTable = TACAttributeTable.Deserialize(stream);
-                    foreach (TACAttributeRow attributes in attTable.Rows)
+                    foreach (TACAttributeRow attributeRow in attTable.Rows)
                     {
-                        files.Add(attributes.FilePath);
+                        files.Add(attributeRow.FilePath);
                     }
                 }
             }

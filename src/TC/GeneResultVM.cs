@@ -9,7 +9,6 @@ using TACResources.Table;
 using TACResources.ViewModels;
 using TACLibrary;
 using TACViewerLibrary.Export;
-using TACViewerLibrary.Detail;
 using TACViewerLibrary.AllConditions;
 
 namespace TACViewerLibrary.TC

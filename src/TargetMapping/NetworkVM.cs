@@ -12,7 +12,6 @@ using TACResources.ColorScale;
 using TACResources.Helpers;
 using TACResources.Table;
 using TACResources.ViewModels;
-using TACViewerLibrary.TargetMapping.Filtering;
 using TACViewerLibrary.TC;
 
 namespace TACViewerLibrary.TargetMapping

@@ -7,7 +7,6 @@ namespace TACViewerLibrary.AltSplice.GenomicView {
     using System.Windows.Input;
 
     using TACViewerLibrary.AltSplice;
-    using TACViewerLibrary.AltSplice.TranscriptView;
     using TACResources;
     using TACResources.Print;
 

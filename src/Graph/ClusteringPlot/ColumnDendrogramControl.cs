@@ -8,7 +8,6 @@ using System.Windows.Media.Imaging;
 using TACResources.Chart;
 using TACResources.ClusteredHeatmap;
 using TACResources.Clustering;
-using TACViewerLibrary.Graph.ClusterProfilePlot;
 
 namespace TACViewerLibrary.Graph.ClusteringPlot
 {

@@ -10,8 +10,6 @@ using TACResources;
 using TACResources.Windows;
 using TACLibrary;
 using TACLibrary.Config;
-using TACViewerLibrary.Table;
-using TACViewerLibrary.ViewModels;
 using TACPCALibrary.PCA;
 using TACPCALibrary.Config;
 using TACViewerLibrary.Graph.ClusteringPlot;

@@ -4,7 +4,6 @@ using TACLibrary;
 using TACResources.ViewModels;
 using TACResources;
 using TACResources.Table;
-using TACViewerLibrary.Table;
 using TACResources.Print;
 
 namespace TACViewerLibrary.Graph.LinePlot

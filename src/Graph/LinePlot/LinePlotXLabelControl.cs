@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Globalization;
 using TACResources;
 using TACResources.ViewModels;
-using TACViewerLibrary.Table;
 using TACLibrary;
 using TACPCALibrary.Config;
 

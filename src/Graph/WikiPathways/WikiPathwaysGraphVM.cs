@@ -20,7 +20,6 @@ using TACResources.Table;
 using TACResources.Table.Views.Graph;
 using TACResources.ViewModels;
 using TACResources.Views;
-using TACViewerLibrary.Base.Files;
 using TACViewerLibrary.Graph.WikiPathways.Cache;
 using TACViewerLibrary.Graph.WikiPathways.Export;
 using TACViewerLibrary.Graph.WikiPathways.Plugins;
