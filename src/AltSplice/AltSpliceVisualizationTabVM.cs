@@ -30,6 +30,7 @@ namespace TACViewerLibrary.AltSplice
 
 		public AltSpliceTableVM PJTable { get; private set; }
 		public GenomicVM GenomicView { get; private set; }
+		public PValueOptionVM PValueOption { get; private set; }
 
 		public FloatColorScaleVM IntensityColorScale { get; private set; }
 
@@ -77,6 +78,7 @@ namespace TACViewerLibrary.AltSplice
 
 			var pValueType = new ViewProperty<PValueType>(PValueType.ANOVA);
 			var pValueCutoff = new ViewProperty<float>(0.05f);
+			PValueOption = new PValueOptionVM(pValueType, pValueCutoff);
 
 			GenomicView = new GenomicVM(result, CurrentContrast, tcTableAccessor, pjTableAccessor, SIColorScale, IntensityColorScale, pValueType, pValueCutoff
 				, settings.GetSubConfig("AltSpliceGenomicViewSubConfig"), sampleTable, PJTable);

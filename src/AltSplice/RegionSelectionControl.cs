@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
+using TACViewerLibrary.AltSplice.GenomicView;
 
 namespace TACViewerLibrary.AltSplice
 {

@@ -15,14 +15,14 @@ namespace TACViewerLibrary.Export
 	public class TableExporter
 	{
 		/// <summary>
-		/// Only the two column options that include gene-level information export table columns;
-		/// every other option exports the ID column alone.
+		/// Only the two column options that include table columns export them; the sample-signals
+		/// option exports the ID column alone.
 		/// </summary>
 		private static ColumnVM[] GetColumns(TableVM table,
 								 ExportColumnOption columnOption, bool allCols)
 		{
 			if (columnOption == ExportColumnOption.BothColumnsAndSignals ||
-				columnOption == ExportColumnOption.GeneLevelInformation)
+				columnOption == ExportColumnOption.ColumnsOnly)
 			{
 				if (allCols)
 					return table.AllColumns.ToArray();

@@ -46,7 +46,7 @@ namespace TACViewerLibrary.Summary {
             var passedFilter = 0;
             foreach(var g in data.Groups) passedFilter += g.Passed; 
 
-            AddParagraph(doc, 0, "Total number of genes: " + _table.FullCollection.Length, isHeader: true, fontSize:14);
+            AddParagraph(doc, 0, "Total number of genes: " + _table.FullCollection.Length, underline: true, fontSize:14);
             AddParagraph(doc, 1, DOT+string.Format("Genes passed filter criteria: {0} ({1})", passedFilter, GetPercentageString(passedFilter, _table.FullCollection.Length)), fontSize: 13);
             // With a single group, which is the case when there is no Group column, the group
             // table and pie chart are skipped.

@@ -180,7 +180,7 @@ namespace TACViewerLibrary.Summary
                 // survived the filter.
                 if (table.Count > 1)
                 {
-                    AddTable(doc, table, true, false, false, false, true, true, true, true);
+                    AddTable(doc, table, true, new[] { false, false, false, true, true, true, true });
                 }
 
                 AddBarChart(doc, this.CreateUpDownBarChart(doc, expressionSummaries, contrastMatrix));
@@ -315,7 +315,7 @@ namespace TACViewerLibrary.Summary
                 return;
             }
 
-            var p = CreateParagraph();
+            var p = CreateParagraph(0);
             // The chart is drawn as a bitmap at its own pixel size so it can sit inline in the
             // flow document.
             var bitmap = barChart.CreateImage();

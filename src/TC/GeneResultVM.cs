@@ -5,6 +5,7 @@ using TACViewerLibrary.Graph.ProbesetDetail;
 using TACViewerLibrary.Graph.ScatterPlot;
 using TACViewerLibrary.Graph.WikiPathways;
 using TACResources;
+using ColorScale = TACResources.ColorScale;
 using TACResources.Table;
 using TACResources.ViewModels;
 using TACLibrary;

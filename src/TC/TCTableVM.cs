@@ -49,7 +49,7 @@ namespace TACViewerLibrary.TC
         protected override void ExportTable(bool allRows, bool allColumns)
         {
             // Exports only columns, with no sample data and no extra result context.
-            TableExporter.Export(this, _tacResult, null, false, allRows, allColumns, ExportColumnOption.ColumnsOnly);
+            TableExporter.Export(this, _tacResult, null, false, allRows, allColumns, ExportColumnOption.ColumnsOnly, false, false, false, false, false);
         }
 
         /// <summary>

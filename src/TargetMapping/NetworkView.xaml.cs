@@ -23,6 +23,7 @@ using TACResources.Print;
 
 namespace TACViewerLibrary.TargetMapping
 {
+	using Graph = Microsoft.Msagl.Drawing.Graph;
 	public partial class NetworkView
 	{
 		#region Private

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using TACLibrary.Table;
 using TACLibrary.Table.Models;
-using TACResources.Utils;
 using TACResources.Table;
 
 namespace TACViewerLibrary.TargetMapping

@@ -30,7 +30,7 @@ namespace TACViewerLibrary.TextFileResult
 			TabCollection.AllTabs.Add( SampleTableTab );
 
 			// The plot takes both tables, so it must be built after the two table tabs.
-			ClusterPlot = new ClusteringPlotVM( tacResult: tacResult, tcTable: GeneTableTab.Table, sampleTable: SampleTableTab.Table, settings: settings.GetSubConfig( "TextViewClusterPlotSubConfig" ), sectionTitle: "Hierarchical Clustering" ) { TabIndex = 1 };
+			ClusterPlot = new ClusteringPlotVM( tacResult: tacResult, geneTable: GeneTableTab.Table, sampleTable: SampleTableTab.Table, settings: settings.GetSubConfig( "TextViewClusterPlotSubConfig" ), title: "Hierarchical Clustering" ) { TabIndex = 1 };
 			ClusterPlot.Initialize();
 			TabCollection.AllTabs.Add( ClusterPlot );
 		}

@@ -10,6 +10,7 @@ using System.Windows.Threading;
 using TACLibrary;
 using TACViewerLibrary.Graph;
 using TACViewerLibrary.Graph.ChrSummary;
+using TACViewerLibrary.Graph.ClusteringPlot;
 
 namespace TACViewerLibrary.Graph.ChrSummary {
     public partial class ChrSummaryGraphView : UserControl {

@@ -57,7 +57,7 @@ namespace TACViewerLibrary.Graph.ClusteringPlot
         public ClusteringPlotVM(TACLibrary.TACResult tacResult, TableVM geneTable, TableVM sampleTable,
             TACLibrary.Config.ViewerSetting settings, string title = "Hierarchical Clustering")
             : base(title, geneTable, null, null, null,
-                new ColorPickerVM(sampleTable), settings)
+                new ColorPickerVM(sampleTable), settings, null)
         {
             {
                 _tacResult = tacResult;

@@ -74,5 +74,31 @@ namespace TACViewerLibrary.Graph.ClusteringPlot
 
             this.InvalidateVisual();
         }
+
+        /// <summary>
+        /// The left and right edges of the band set by SetPoints(double, double).
+        /// </summary>
+        public double X1 { get; private set; }
+        public double X2 { get; private set; }
+
+        /// <summary>
+        /// The horizontal form: the rectangle spans the full height and covers only the dragged
+        /// columns, whichever way the drag went.
+        /// </summary>
+        public void SetPoints(double x1, double x2)
+        {
+            X1 = Math.Min(x1, x2);
+            X2 = Math.Max(x1, x2);
+
+            var height = this.ActualHeight;
+            if (double.IsNaN(height) || double.IsInfinity(height))
+            {
+                height = 0;
+            }
+
+            _rect = new Rect(X1 + 0.5, 0.5, Math.Round(X2 - X1), Math.Round(height));
+
+            this.InvalidateVisual();
+        }
     }
 }

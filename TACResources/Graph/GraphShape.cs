@@ -1,0 +1,12 @@
+namespace TACResources.Graph
+{
+	/// <summary>
+	/// Shape of a data point in a graph.
+	/// </summary>
+	public enum GraphShape
+	{
+		Round,
+		Rectangle,
+		Bar
+	}
+}
