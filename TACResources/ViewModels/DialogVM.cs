@@ -24,7 +24,9 @@ namespace TACResources.ViewModels
 		public bool? ShowDialog()
 		{
 			DialogResult = null;
-			OpenWindow().ShowDialog();
+			// A view may accept the dialog itself by setting its window's DialogResult.
+			if (OpenWindow().ShowDialog() == true)
+				DialogResult = true;
 			return DialogResult;
 		}
 

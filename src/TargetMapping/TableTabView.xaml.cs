@@ -9,7 +9,7 @@ namespace TACViewerLibrary.TargetMapping
     public partial class TableTabView : UserControl
     {
         /// <summary>
-        /// Creates the empty grid view of a table tab.
+        /// Creates the view of a table tab: its table.
         /// </summary>
         public TableTabView()
         {

@@ -9,7 +9,7 @@ namespace TACViewerLibrary.TargetMapping
     internal partial class TargetMappingView : UserControl
     {
         /// <summary>
-        /// Creates the empty grid view of the target mapping.
+        /// Creates the view of the target mapping: the target file and the network.
         /// </summary>
         public TargetMappingView()
         {

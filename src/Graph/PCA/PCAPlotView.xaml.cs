@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using TACResources.Print;
 
 namespace TACViewerLibrary.Graph.PCA
 {
@@ -10,6 +12,21 @@ namespace TACViewerLibrary.Graph.PCA
         public PCAPlotView()
         {
             InitializeComponent();
+        }
+
+        private void Print_Click(object sender, RoutedEventArgs e)
+        {
+            PrintHelper.Print(VisualControl, "TAC");
+        }
+
+        private void Save_Click(object sender, RoutedEventArgs e)
+        {
+            MenuItem m = sender as MenuItem;
+            if (m == null)
+                return;
+
+            // The menu item's Tag carries the image format: png, jpg, bmp or tiff.
+            SaveImageHelper.SaveImage(VisualControl, m.Tag as string);
         }
     }
 }

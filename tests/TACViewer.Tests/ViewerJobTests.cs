@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using TACLibrary;
+using TACLibrary.Table;
+using TACLibrary.Threshold;
+using TACViewerLibrary.Graph.ChrSummary;
+using Xunit;
+
+namespace TACViewer.Tests
+{
+	/// <summary>
+	/// Jobs of the viewer library (src/) whose paths touch no WPF type.
+	/// </summary>
+	public class ViewerJobTests
+	{
+		private static string Examples([CallerFilePath] string sourceFile = null)
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "examples"));
+		}
+
+		/// <summary>
+		/// What TACViewerVM.Load reads before it builds a view decides which views the example gets.
+		/// </summary>
+		[Fact]
+		public void LoadReadsTheExampleAsTheViewerDoes()
+		{
+			using (var result = new TACResult(Path.Combine(Examples(), "Example.tacx")))
+			{
+				var thresholds = new SampleThresholdTable(result.ConfigVersion, result.TableManager.GetTableAccessor("sample_table"));
+				Assert.NotEmpty(thresholds.Thresholds);
+				Assert.True(result.TableManager.Tables.Any(t => t.TableName == "tc_table") && result.ContrastMatrix != null);
+				Assert.Contains(result.TableManager.Tables, t => t.TableName == "pj_table");
+				Assert.NotEqual(AnalysisType.Text, result.AnalysisType);
+				Assert.Equal(-1, result.Settings.Get("SelectedResultViewIndex", -1));
+			}
+		}
+
+		[Fact]
+		public void CytobandsAreReadFromTheLibraryCsv()
+		{
+			var bands = Cytoband.Read(Path.Combine(Examples(), "library", "example.cytobands.csv"));
+			var first = bands.First();
+			Assert.Equal(0, first.Start);
+			Assert.Equal(120400000, first.Stop);
+			Assert.Equal(GieStain.gneg, first.Stain);
+			Assert.Equal(2, bands.Count(b => b.Chromosome == bands[0].Chromosome && b.Stain == GieStain.acen));
+		}
+
+		/// <summary>
+		/// "Expressed in Both" needs every group expressed, "in At least One" any; a missing source
+		/// value makes the computed value missing.
+		/// </summary>
+		[Theory]
+		[InlineData(true, true, false, false)]
+		[InlineData(false, true, true, false)]
+		public void ExpressedColumnsCombineTheGroupColumns(bool allMustBeExpressed, bool row0, bool row1, bool row2)
+		{
+			var type = typeof(TACViewerLibrary.TC.GeneResultTabManager).Assembly.GetType("TACViewerLibrary.TC.DynamicIsExpressedColumn");
+			var info = new ColumnInfo(new ColumnIdentifier("ExpressedInBoth", 0), "Expressed", TableColumnType.Analysis, TableValueType.Boolean, true);
+			var group1 = new Column(new bool?[] { true, true, false, null });
+			var group2 = new Column(new bool?[] { true, false, false, true });
+			var column = (ITableColumn<bool>)Activator.CreateInstance(type, info, allMustBeExpressed, new ITableColumn<bool>[] { group1, group2 });
+
+			Assert.Equal(new[] { row0, row1, row2 }, Enumerable.Range(0, 3).Select(i => column.GetValue(i)).ToArray());
+			Assert.False(column.TryGetValue(3, out _));
+		}
+
+		private class Column : ITableColumn<bool>
+		{
+			private readonly bool?[] _values;
+			public Column(bool?[] values) { _values = values; }
+			public ColumnIdentifier ColumnID { get { return null; } }
+			public string ColumnName { get { return null; } }
+			public TableColumnType ColumnType { get { return TableColumnType.Analysis; } }
+			public string GUID { get { return null; } }
+			public bool IsNullable { get { return true; } }
+			public TableValueType ValueType { get { return TableValueType.Boolean; } }
+			public void Load() { }
+			public void Save() { }
+			public void RemoveValue(int rowIndex) { }
+			public void SetValue(int rowIndex, bool value) { }
+			public void SetValues(bool[] values) { }
+			public bool TryGetValue(int rowIndex, out bool value)
+			{
+				value = _values[rowIndex] ?? false;
+				return _values[rowIndex].HasValue;
+			}
+		}
+	}
+}
