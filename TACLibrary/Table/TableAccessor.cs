@@ -173,10 +173,11 @@ namespace TACLibrary.Table
 		/// <summary>
 		/// Reversed comparison (group 2 against group 1): the signed fold-change and splicing-index
 		/// columns change sign, and the group-1 and group-2 columns (keys "group1_…", "group2_…") swap.
+		/// A null key (an event column of a result without events) finds nothing.
 		/// </summary>
 		private ColumnData Find(ColumnIdentifier id, bool inverse)
 		{
-			if (inverse)
+			if (inverse && id.ColumnKey != null)
 			{
 				var match = _groupKey.Match(id.ColumnKey);
 				if (match.Success)

@@ -19,22 +19,26 @@ namespace TACLibrary.Table
 		List,
 		Enumeration,
 		FactorText,
-		QCMetric,
 		FlagColumn,
 		System,
+		/// <summary>Number is another name of QCMetric: the sample table's default view shows the QC metrics as
+		/// QCMetric columns, its QC metrics view as Number columns.</summary>
+		QCMetric = Number,
 	}
 
 	/// <summary>
 	/// Kind of values in a column: Number marks plottable columns; String, Enum and Character mark categorical ones.
+	/// Character is another name of String: the clustering plot offers the sample text columns as Character,
+	/// the box plot and line graphs as String, and a table may name either.
 	/// </summary>
 	public enum TableValueType
 	{
 		Unset,
 		Boolean,
-		Character,
 		Enum,
 		Number,
 		String,
+		Character = String,
 		Text,
 	}
 

@@ -223,7 +223,10 @@ namespace TACResources.Table
 			Collection.Select(selected.Select(FindRow).Where(shown.Contains).ToList());
 		}
 
-		/// <summary>The columns of the accessor (the ID column first) and, as sub-row columns, of the sub-table.</summary>
+		/// <summary>
+		/// The columns of the accessor (the ID column first) and, as sub-row columns, of the sub-table. With a current
+		/// contrast, per-contrast columns of other contrasts are left out (subclasses add those they show).
+		/// </summary>
 		protected virtual List<ColumnVM> LoadColumns()
 		{
 			var columns = new List<ColumnVM>();
@@ -231,18 +234,23 @@ namespace TACResources.Table
 			{
 				return columns;
 			}
-			foreach (var info in TableAccessor.Columns.OrderBy(c => c.ColumnID.ColumnKey == TableAccessor.IDColumnKey ? 0 : 1))
+			foreach (var info in TableAccessor.Columns.Where(IsOfCurrentContrast).OrderBy(c => c.ColumnID.ColumnKey == TableAccessor.IDColumnKey ? 0 : 1))
 			{
 				columns.Add(GetColumn(info));
 			}
 			if (SubTableAccessor != null)
 			{
-				foreach (var info in SubTableAccessor.Columns.Where(c => c.ColumnID.ColumnKey != SubTableAccessor.IDColumnKey))
+				foreach (var info in SubTableAccessor.Columns.Where(c => c.ColumnID.ColumnKey != SubTableAccessor.IDColumnKey && IsOfCurrentContrast(c)))
 				{
 					columns.Add(GetSubRowColumn(info));
 				}
 			}
 			return columns;
+		}
+
+		private bool IsOfCurrentContrast(ColumnInfo info)
+		{
+			return !info.ColumnID.ContrastIndex.HasValue || _currentContrast == null || info.ColumnID.ContrastIndex.Value == _currentContrast.ContrastIndex;
 		}
 
 		/// <summary>One row per accessor row; with a sub-table, parent rows holding their sub-rows.</summary>

@@ -55,6 +55,28 @@ namespace TACViewerLibrary.TargetMapping
 			InitializeComponent();
 			this.Loaded += new RoutedEventHandler(NetworkView_Loaded);
 			this.Unloaded += new RoutedEventHandler(NetworkView_Unloaded);
+			// The view model's events reach the public handlers below through the DataContext.
+			this.DataContextChanged += (s, e) =>
+			{
+				var oldVm = e.OldValue as NetworkVM;
+				if(oldVm != null)
+				{
+					oldVm.NodesLoaded -= OnNodesLoaded;
+					oldVm.HighlightChanged -= OnHighlightChanged;
+					oldVm.ColorScaleChanged -= OnColorScaleChanged;
+					oldVm.ShowSubnetworkChanged -= OnShowSubnetworkChanged;
+					oldVm.CanUndoRedoChanged -= OnCanUndoRedoChanged;
+				}
+				var newVm = e.NewValue as NetworkVM;
+				if(newVm != null)
+				{
+					newVm.NodesLoaded += OnNodesLoaded;
+					newVm.HighlightChanged += OnHighlightChanged;
+					newVm.ColorScaleChanged += OnColorScaleChanged;
+					newVm.ShowSubnetworkChanged += OnShowSubnetworkChanged;
+					newVm.CanUndoRedoChanged += OnCanUndoRedoChanged;
+				}
+			};
 		}
 
 		#endregion

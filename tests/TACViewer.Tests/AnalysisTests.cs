@@ -122,5 +122,19 @@ namespace TACViewer.Tests
 
 			Assert.Null(reader.GetStructure("TC01000003"));
 		}
+
+		[Fact]
+		public void EventColumnsOfAResultWithoutEventsAreMissingForAReversedComparisonToo()
+		{
+			using (var result = new TACResult(Path.Combine(FindExamples(), "Example.tacx")))
+			{
+				string name, score, id;
+				result.AlgorithmSetting.GetEventAlgorithmColumnKeys(out name, out score, out id);
+				Assert.Null(name);
+				var pj = result.TableManager.GetTableAccessor("pj_table");
+				Assert.Null(pj.TryGetColumn<string>(new ColumnIdentifier(name, 0), true));
+				Assert.Null(pj.TryGetColumn<float>(new ColumnIdentifier(score, 0), true));
+			}
+		}
 	}
 }

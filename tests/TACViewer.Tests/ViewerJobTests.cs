@@ -67,6 +67,21 @@ namespace TACViewer.Tests
 			Assert.False(column.TryGetValue(3, out _));
 		}
 
+		/// <summary>
+		/// The sample text columns are offered by the clustering plot as Character and by the box plot
+		/// and line graphs as String, so both names must be one value type.
+		/// </summary>
+		[Fact]
+		public void CharacterAndStringAreOneValueType()
+		{
+			Assert.Equal(TableValueType.String, (TableValueType)Enum.Parse(typeof(TableValueType), "Character"));
+			using (var result = new TACResult(Path.Combine(Examples(), "Example.tacx")))
+			{
+				var samples = result.TableManager.GetTableAccessor("sample_table");
+				Assert.Equal(TableValueType.Character, samples.Columns.First(c => c.ColumnID.ColumnKey == "Condition").ValueType);
+			}
+		}
+
 		private class Column : ITableColumn<bool>
 		{
 			private readonly bool?[] _values;

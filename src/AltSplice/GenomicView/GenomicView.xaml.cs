@@ -32,6 +32,20 @@ namespace TACViewerLibrary.AltSplice.GenomicView {
         /// </summary>
         public GenomicView() {
             this.InitializeComponent();
+            // The view model's DataLoaded and ZoomAndScrollToItemEvent reach the handlers below
+            // through the DataContext, so a new gene is fitted and an opened row is zoomed to.
+            this.DataContextChanged += (s, e) => {
+                GenomicVM oldVm = e.OldValue as GenomicVM;
+                if (oldVm != null) {
+                    oldVm.DataLoaded -= this.OnDataLoaded;
+                    oldVm.ZoomAndScrollToItemEvent -= this.OnZoomAndScrollToItem;
+                }
+                GenomicVM newVm = e.NewValue as GenomicVM;
+                if (newVm != null) {
+                    newVm.DataLoaded += this.OnDataLoaded;
+                    newVm.ZoomAndScrollToItemEvent += this.OnZoomAndScrollToItem;
+                }
+            };
         }
 
         #region Print and Save

@@ -464,9 +464,12 @@ namespace TACViewerLibrary.AltSplice.Splicing3DLineGraph
                 return;
             }
 
-            ColumnVM[] signalColumns = _pjTable.AllColumns.Where(c => ColumnKeys_Analysis.Group_Avg.IsGroupAvgColumn(c.ColumnID.ColumnKey)).OrderBy(c => c.ColumnOrderIndex).ToArray();
-            ColumnVM[] normalizedColumns = _pjTable.AllColumns.Where(c => ColumnKeys_Analysis.Group_Normalized.IsNormalizedColumn(c.ColumnID.ColumnKey)).OrderBy(c => c.ColumnOrderIndex).ToArray();
-            ColumnVM[] splicingIndexColumns = _pjTable.AllColumns.Where(c => "splice_index_as" == c.ColumnID.ColumnKey).OrderBy(c => c.ColumnOrderIndex).ToArray();
+            // Only the current contrast's columns give lines, one per condition; the table also
+            // holds the same keys for every other contrast.
+            ColumnVM[] contrastColumns = _pjTable.AllColumns.Where(c => c.ColumnID.ContrastIndex == _pjTable.CurrentContrastIndex).ToArray();
+            ColumnVM[] signalColumns = contrastColumns.Where(c => ColumnKeys_Analysis.Group_Avg.IsGroupAvgColumn(c.ColumnID.ColumnKey)).OrderBy(c => c.ColumnOrderIndex).ToArray();
+            ColumnVM[] normalizedColumns = contrastColumns.Where(c => ColumnKeys_Analysis.Group_Normalized.IsNormalizedColumn(c.ColumnID.ColumnKey)).OrderBy(c => c.ColumnOrderIndex).ToArray();
+            ColumnVM[] splicingIndexColumns = contrastColumns.Where(c => "splice_index_as" == c.ColumnID.ColumnKey).OrderBy(c => c.ColumnOrderIndex).ToArray();
 
             HasNormalized = normalizedColumns.Length > 0;
             HasSplicingIndex = splicingIndexColumns.Length > 0;

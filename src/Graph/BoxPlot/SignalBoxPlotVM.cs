@@ -368,7 +368,7 @@ namespace TACViewerLibrary.Graph.BoxPlot
 
             // A zero-width range is widened by one each way so the axis has a span.
             if (rangeY.Min == rangeY.Max)
-                rangeY = new GraphRange(rangeY.Max + 1, rangeY.Max - 1);
+                rangeY = new GraphRange(rangeY.Min - 1, rangeY.Max + 1);
 
             rangeY = GraphHelper.RoundToNiceRange(rangeY, NumOfTicksX);
         }

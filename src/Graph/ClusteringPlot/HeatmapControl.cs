@@ -13,7 +13,19 @@ namespace TACViewerLibrary.Graph.ClusteringPlot
 	public class HeatmapControl : SelectableClusteringControl
 	{
 		public static readonly DependencyProperty ColorScaleProperty = DependencyProperty.Register(nameof(ColorScale), typeof(FloatColorScaleVM), typeof(HeatmapControl),
-			new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+			new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender, OnColorScaleChanged));
+
+		/// <summary>
+		/// The scale object stays the same when the user edits it, so its change event redraws.
+		/// </summary>
+		private static void OnColorScaleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			var control = (HeatmapControl)d;
+			if (e.OldValue != null)
+				((FloatColorScaleVM)e.OldValue).ColorScaleChanged -= control.InvalidateVisual;
+			if (e.NewValue != null)
+				((FloatColorScaleVM)e.NewValue).ColorScaleChanged += control.InvalidateVisual;
+		}
 
 		public FloatColorScaleVM ColorScale
 		{

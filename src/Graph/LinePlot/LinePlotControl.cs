@@ -26,8 +26,13 @@ namespace TACViewerLibrary.Graph.LinePlot
 		public static readonly DependencyProperty LinesProperty = DependencyProperty.Register("Lines", typeof(LineVM[]), typeof(LinePlotControl),
 			new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
 
+		// The grid setting of the scale dialog redraws the plot.
+		public static readonly DependencyProperty ShowGridYProperty = DependencyProperty.Register("ShowGridY", typeof(bool), typeof(LinePlotControl),
+			new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
+
 		public LinePlotControl()
 		{
+			SetBinding(ShowGridYProperty, new Binding("ShowGridY"));
 			SetBinding(RefreshFlagProperty, new Binding("RefreshFlag"));
 			SetBinding(RangeProperty, new Binding("RangeY"));
 			SetBinding(LinesProperty, new Binding("Lines"));

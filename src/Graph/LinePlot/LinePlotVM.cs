@@ -38,9 +38,11 @@ namespace TACViewerLibrary.Graph.LinePlot
 			_transpose = transpose;
 			RemoveCommand = new GenericCommand(RemoveTab);
 
-			// Only string and enum columns can group samples by colour.
+			// String and enum columns group samples by colour, and so do the pass/fail threshold
+			// columns, the default colour of a built-in graph (see SampleResultVM).
 			ColorByColumns = Table.AllColumns
-				.Where(c => c.ValueType == TACLibrary.Table.TableValueType.String || c.ValueType == TACLibrary.Table.TableValueType.Enum)
+				.Where(c => c.ValueType == TACLibrary.Table.TableValueType.String || c.ValueType == TACLibrary.Table.TableValueType.Enum
+					|| c.ValueType == TACLibrary.Table.TableValueType.Boolean)
 				.OrderBy(c => c.ColumnOrderIndex)
 				.ToList();
 			var colorBy = Settings.Get<string>(ColorBySettingKey, null);
