@@ -1,11 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Text;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using TACLibrary;
 using TACLibrary.Table;
 using TACLibrary.Threshold;
+using TACViewerLibrary;
 using TACViewerLibrary.Graph.ChrSummary;
+using TACViewerLibrary.Sample;
 using Xunit;
 
 namespace TACViewer.Tests
@@ -80,6 +85,64 @@ namespace TACViewer.Tests
 				var samples = result.TableManager.GetTableAccessor("sample_table");
 				Assert.Equal(TableValueType.Character, samples.Columns.First(c => c.ColumnID.ColumnKey == "Condition").ValueType);
 			}
+		}
+
+		/// <summary>
+		/// Copy DNA asks the DAS server for the region without "chr" and gives the reverse complement
+		/// for the minus strand.
+		/// </summary>
+		[Fact]
+		public void DnaOfAMinusStrandRegionIsTheReverseComplement()
+		{
+			var client = new DasClient("<DASDNA><SEQUENCE id=\"7\" start=\"100\" stop=\"105\"><DNA length=\"6\">\naacgtn\n</DNA></SEQUENCE></DASDNA>");
+			Assert.True(ExternalLinkHelper.GetSequence("chr7", "hg19", Strand.Minus, 100, 105, client, out string sequence, out string error), error);
+			Assert.Equal("NACGTT", sequence);
+			Assert.Equal("http://genome.ucsc.edu/cgi-bin/das/hg19/dna?segment=chr7:100,105", client.Url.ToString());
+
+			Assert.True(ExternalLinkHelper.GetSequence("7", "hg19", Strand.Plus, 100, 105, client, out sequence, out error));
+			Assert.Equal("AACGTN", sequence);
+			Assert.False(ExternalLinkHelper.GetSequence(" ", "hg19", Strand.Plus, 100, 105, client, out sequence, out error));
+		}
+
+		[Fact]
+		public void CustomGraphsSurviveTheirSettingString()
+		{
+			var graphs = new List<CustomGraphInfo> { new CustomGraphInfo { Title = "QC", Columns = new[] { "a", "b" }, Type = TACViewerLibrary.Graph.GraphType.BarPlot } };
+			var read = CustomGraphInfo.Deserialize(CustomGraphInfo.Serialize(graphs)).Single();
+			Assert.Equal("QC", read.Title);
+			Assert.Equal(new[] { "a", "b" }, read.Columns);
+			Assert.Equal(TACViewerLibrary.Graph.GraphType.BarPlot, read.Type);
+			Assert.Null(CustomGraphInfo.Deserialize("not base64"));
+		}
+
+		/// <summary>
+		/// Serves one document and remembers the address asked for.
+		/// </summary>
+		private class DasClient : WebClient
+		{
+			private readonly string _document;
+			public Uri Url { get; private set; }
+			public DasClient(string document) { _document = document; }
+
+			protected override WebRequest GetWebRequest(Uri address)
+			{
+				Url = address;
+				return new DocumentRequest(_document);
+			}
+		}
+
+		private class DocumentRequest : WebRequest
+		{
+			private readonly string _document;
+			public DocumentRequest(string document) { _document = document; }
+			public override WebResponse GetResponse() { return new DocumentResponse(_document); }
+		}
+
+		private class DocumentResponse : WebResponse
+		{
+			private readonly string _document;
+			public DocumentResponse(string document) { _document = document; }
+			public override Stream GetResponseStream() { return new MemoryStream(Encoding.UTF8.GetBytes(_document)); }
 		}
 
 		private class Column : ITableColumn<bool>
