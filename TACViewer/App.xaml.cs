@@ -28,6 +28,9 @@ namespace TACViewer
 			_viewer = new TACViewerVM();
 			_viewer.Load(e.Args[0]);
 			_viewer.Show();
+			// Load's progress window came first; the viewer's window is the one whose closing ends the program.
+			MainWindow = Windows[Windows.Count - 1];
+			ShutdownMode = ShutdownMode.OnMainWindowClose;
 		}
 
 		/// <summary>
