@@ -120,6 +120,20 @@ namespace TACResources.Graph
 		}
 
 		/// <summary>
+		/// Control's layout casts its first visual child to UIElement; without a template that child
+		/// is the lasso visual, so only a template child is measured and arranged.
+		/// </summary>
+		protected override Size MeasureOverride(Size constraint)
+		{
+			return base.VisualChildrenCount > 0 ? base.MeasureOverride(constraint) : new Size();
+		}
+
+		protected override Size ArrangeOverride(Size arrangeBounds)
+		{
+			return base.VisualChildrenCount > 0 ? base.ArrangeOverride(arrangeBounds) : arrangeBounds;
+		}
+
+		/// <summary>
 		/// Draws the current lasso, or clears it when there is none.
 		/// </summary>
 		private void DrawLasso()
