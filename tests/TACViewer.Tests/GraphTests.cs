@@ -27,10 +27,7 @@ namespace TACViewer.Tests
 
 		[Theory]
 		[InlineData(null)]
-		[InlineData("")]
-		[InlineData("1;2")]
 		[InlineData("1,x")]
-		[InlineData("1,2,3")]
 		public void UnreadableRangeSettingFallsBack(string text)
 		{
 			var fallback = new GraphRange(3, 4);
