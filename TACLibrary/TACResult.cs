@@ -231,16 +231,11 @@ namespace TACLibrary
 		}
 
 		/// <summary>
-		/// For reading, a copy of the part (throws <see cref="FileNotFoundException"/> when it is missing).
-		/// For writing, an empty stream whose content replaces the part when the stream is disposed;
-		/// <see cref="Save"/> then stores it in the file.
+		/// A copy of the part, for reading (throws <see cref="FileNotFoundException"/> when it is missing);
+		/// callers pass FileMode.Open and FileAccess.Read.
 		/// </summary>
 		public Stream GetStreamByName(string partName, FileMode mode = FileMode.Open, FileAccess access = FileAccess.Read)
 		{
-			if (access != FileAccess.Read)
-			{
-				return new PartWriteStream(this, partName);
-			}
 			lock (_pendingParts)
 			{
 				byte[] pending;
@@ -354,28 +349,6 @@ namespace TACLibrary
 			using (var stream = GetStreamByName(SettingsPartName))
 			{
 				return ViewerSetting.FromXml(XElement.Load(stream));
-			}
-		}
-
-		/// <summary>Collects written bytes and hands them to the result as the new part content on dispose.</summary>
-		private class PartWriteStream : MemoryStream
-		{
-			private readonly TACResult _result;
-			private readonly string _partName;
-
-			public PartWriteStream(TACResult result, string partName)
-			{
-				_result = result;
-				_partName = partName;
-			}
-
-			protected override void Dispose(bool disposing)
-			{
-				if (disposing)
-				{
-					_result.WritePart(_partName, ToArray());
-				}
-				base.Dispose(disposing);
 			}
 		}
 	}

@@ -6,17 +6,17 @@ namespace TACPCALibrary
 {
 	/// <summary>
 	/// The three coordinates of each point of a PCA plot (one row per point, in the order of the
-	/// rows it was made from), with the axis labels and the title.
+	/// rows it was made from), with the axis labels.
 	/// </summary>
 	public class PCAData
 	{
+		/// <param name="title">Not kept: the graph tab has its own title.</param>
 		public PCAData(float[,] values, string xLabel, string yLabel, string zLabel, string title)
 		{
 			Values = values;
 			XLabel = xLabel;
 			YLabel = yLabel;
 			ZLabel = zLabel;
-			Title = title;
 		}
 
 		/// <summary>
@@ -29,8 +29,6 @@ namespace TACPCALibrary
 		public string YLabel { get; }
 
 		public string ZLabel { get; }
-
-		public string Title { get; }
 
 		public int Count
 		{

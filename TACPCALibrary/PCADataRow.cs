@@ -7,24 +7,10 @@ namespace TACPCALibrary
 	/// </summary>
 	public abstract class PCADataRow
 	{
-		protected PCADataRow(string id, int rowIndex)
-		{
-			ID = id;
-			RowIndex = rowIndex;
-			Factors = new Dictionary<string, string>();
-		}
-
-		public string ID { get; }
-
-		/// <summary>
-		/// Row index of the sample in the sample table.
-		/// </summary>
-		public int RowIndex { get; }
-
 		/// <summary>
 		/// Factor values by column key; empty unless the row was made with its factors.
 		/// </summary>
-		public Dictionary<string, string> Factors { get; }
+		public Dictionary<string, string> Factors { get; } = new Dictionary<string, string>();
 
 		/// <summary>
 		/// The sample's signal for each gene, in gene order (NaN where missing).

@@ -13,8 +13,8 @@ namespace TACPCALibrary
 	{
 		private readonly Lazy<float[]> _signals;
 
+		/// <param name="id">Not kept: the plot finds a point's sample through its RowVM.</param>
 		public PCADataRow_TACResult(string id, int rowIndex, TACResult result, bool loadFactors)
-			: base(id, rowIndex)
 		{
 			_signals = new Lazy<float[]>(() => ReadSignals(result, rowIndex));
 			if (loadFactors)

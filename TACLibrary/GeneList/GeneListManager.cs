@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -36,7 +35,7 @@ namespace TACLibrary.GeneList
 					{
 						continue;
 					}
-					var rows = cells[3].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(r => int.Parse(r, CultureInfo.InvariantCulture)).ToArray();
+					var rows = Utils.DeserializeInts(cells[3]) ?? new int[0];
 					_geneLists.Add(new TACResultGeneList(new TACGeneListInfo { Name = cells[0], ArrayType = cells[1], Annotation = cells[2] }, rows));
 				}
 			}
@@ -83,7 +82,7 @@ namespace TACLibrary.GeneList
 			foreach (var geneList in _geneLists)
 			{
 				var info = geneList.Info;
-				text.Append($"{info.Name}\t{info.ArrayType}\t{info.Annotation}\t{string.Join(",", geneList.GetRows())}\n");
+				text.Append($"{info.Name}\t{info.ArrayType}\t{info.Annotation}\t{Utils.SerializeInts(geneList.GetRows())}\n");
 			}
 			_result.WritePart(PartName, Encoding.UTF8.GetBytes(text.ToString()));
 		}

@@ -14,46 +14,39 @@ namespace TACLibrary.GeneList
 		/// <summary>Reads a file; <see cref="IDs"/> or <see cref="Symbols"/> is null when its column is absent.</summary>
 		public TACGeneListFile(string path)
 		{
-			Info = new TACGeneListInfo();
 			var ids = new List<string>();
 			var symbols = new List<string>();
-			int idColumn = -1, symbolColumn = -1;
-			bool header = true;
-			foreach (var line in File.ReadAllLines(path))
+			int idColumn, symbolColumn;
+			string name, arrayType, annotation;
+			using (var reader = new StreamReader(path))
 			{
-				if (line.StartsWith("#%", StringComparison.Ordinal))
+				Dictionary<string, string> headers;
+				var columns = (Utils.SkipHeaders(reader, out headers) ?? string.Empty).Split('\t');
+				headers.TryGetValue("name", out name);
+				headers.TryGetValue("array_type", out arrayType);
+				headers.TryGetValue("annotation", out annotation);
+				idColumn = Array.IndexOf(columns, "ID");
+				symbolColumn = Array.IndexOf(columns, "GeneSymbol");
+				string line;
+				while ((line = reader.ReadLine()) != null)
 				{
-					var separator = line.IndexOf('=');
-					if (separator > 0)
+					if (line.Length == 0 || line.StartsWith("#", StringComparison.Ordinal))
 					{
-						SetHeader(line.Substring(2, separator - 2), line.Substring(separator + 1));
+						continue;
 					}
-					continue;
+					var cells = line.Split('\t');
+					ids.Add(idColumn >= 0 && idColumn < cells.Length ? cells[idColumn] : string.Empty);
+					symbols.Add(symbolColumn >= 0 && symbolColumn < cells.Length ? cells[symbolColumn] : string.Empty);
 				}
-				if (line.Length == 0 || line.StartsWith("#", StringComparison.Ordinal))
-				{
-					continue;
-				}
-				var cells = line.Split('\t');
-				if (header)
-				{
-					idColumn = Array.IndexOf(cells, "ID");
-					symbolColumn = Array.IndexOf(cells, "GeneSymbol");
-					header = false;
-					continue;
-				}
-				ids.Add(idColumn >= 0 && idColumn < cells.Length ? cells[idColumn] : string.Empty);
-				symbols.Add(symbolColumn >= 0 && symbolColumn < cells.Length ? cells[symbolColumn] : string.Empty);
 			}
 			IDs = idColumn >= 0 ? ids.ToArray() : null;
 			Symbols = symbolColumn >= 0 ? symbols.ToArray() : null;
-			if (string.IsNullOrEmpty(Info.Name))
+			if (string.IsNullOrEmpty(name))
 			{
-				var name = Path.GetFileName(path);
+				name = Path.GetFileName(path);
 				Utils.TrimEnd(Utils.EXT_TACGENELIST_TXT, ref name, StringComparison.OrdinalIgnoreCase);
-				Info.Name = name;
 			}
-			Info.Count = ids.Count;
+			Info = new TACGeneListInfo { Name = name, ArrayType = arrayType, Annotation = annotation, Count = ids.Count };
 		}
 
 		/// <summary>A list to be written with <see cref="WriteTo"/>; ids and symbols are parallel arrays.</summary>
@@ -79,22 +72,6 @@ namespace TACLibrary.GeneList
 				writer.Write($"{IDs[i]}\t{(Symbols != null ? Symbols[i] : string.Empty)}\n");
 			}
 			writer.Flush();
-		}
-
-		private void SetHeader(string key, string value)
-		{
-			switch (key)
-			{
-				case "name":
-					Info.Name = value;
-					break;
-				case "array_type":
-					Info.ArrayType = value;
-					break;
-				case "annotation":
-					Info.Annotation = value;
-					break;
-			}
 		}
 	}
 }

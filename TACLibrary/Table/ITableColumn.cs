@@ -5,15 +5,7 @@ namespace TACLibrary.Table
 	/// </summary>
 	public interface ITableColumn
 	{
-		ColumnIdentifier ColumnID { get; }
 		string ColumnName { get; }
-		TableColumnType ColumnType { get; }
-		string GUID { get; }
-		bool IsNullable { get; }
-		TableValueType ValueType { get; }
-
-		/// <summary>Makes sure the values are in memory.</summary>
-		void Load();
 
 		/// <summary>Marks the column to be written back into the result by the next <see cref="TACResult.Save"/>.</summary>
 		void Save();

@@ -120,38 +120,9 @@ namespace TACLibrary.Table
 			_negate = negate && (typeof(T) == typeof(float) || typeof(T) == typeof(double));
 		}
 
-		public ColumnIdentifier ColumnID
-		{
-			get { return _data.Info.ColumnID; }
-		}
-
 		public string ColumnName
 		{
 			get { return _data.Info.ColumnName; }
-		}
-
-		public TableColumnType ColumnType
-		{
-			get { return _data.Info.ColumnType; }
-		}
-
-		public string GUID
-		{
-			get { return _data.Info.GUID; }
-		}
-
-		public bool IsNullable
-		{
-			get { return _data.Info.IsNullable; }
-		}
-
-		public TableValueType ValueType
-		{
-			get { return _data.Info.ValueType; }
-		}
-
-		public void Load()
-		{
 		}
 
 		public void Save()

@@ -17,34 +17,9 @@ namespace TACLibrary.Threshold
 			_evaluate = evaluate;
 		}
 
-		public ColumnIdentifier ColumnID
-		{
-			get { return _threshold.ColID; }
-		}
-
 		public string ColumnName
 		{
 			get { return _threshold.Name; }
-		}
-
-		public TableColumnType ColumnType
-		{
-			get { return TableColumnType.Analysis; }
-		}
-
-		public string GUID
-		{
-			get { return null; }
-		}
-
-		public bool IsNullable
-		{
-			get { return true; }
-		}
-
-		public TableValueType ValueType
-		{
-			get { return TableValueType.Boolean; }
 		}
 
 		public bool TryGetValue(int rowIndex, out bool value)
@@ -52,10 +27,6 @@ namespace TACLibrary.Threshold
 			bool? pass = _evaluate(rowIndex);
 			value = pass ?? false;
 			return pass.HasValue;
-		}
-
-		public void Load()
-		{
 		}
 
 		public void Save()

@@ -13,19 +13,12 @@ namespace TACResources.ColorBy
 	{
 		private readonly Dictionary<string, Brush> _brushes = new Dictionary<string, Brush>();
 
+		/// <param name="title">Unused: nothing shows the legend, only its brushes are taken.</param>
 		public ColorByStringLegendVM(string title, IEnumerable<string> values)
 		{
-			Title = title;
 			foreach (string value in values.Where(v => v != null).Distinct())
 				_brushes.Add(value, ResourceUtils.IndexToBrush2(_brushes.Count));
 		}
-
-		public string Title { get; }
-
-		/// <summary>
-		/// The legend entries: each value with its brush.
-		/// </summary>
-		public IEnumerable<KeyValuePair<string, Brush>> Items => _brushes;
 
 		public Brush GetBrush(string value)
 		{

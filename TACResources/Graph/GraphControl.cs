@@ -17,7 +17,7 @@ namespace TACResources.Graph
 		/// </summary>
 		private const int NoBorder = -1;
 		private const int SelectionRingWidth = 2;
-		private static readonly int _selectionColor = ToPbgra(Colors.DeepSkyBlue);
+		private static readonly int _selectionColor = Colors.DeepSkyBlue.ConvertColor();
 
 		/// <summary>
 		/// Draws the graph into the locked bitmap of the given size.
@@ -136,12 +136,6 @@ namespace TACResources.Graph
 				color = result;
 			}
 			Marshal.WriteInt32(address, color);
-		}
-
-		private static int ToPbgra(Color color)
-		{
-			int a = color.A;
-			return (a << 24) | (color.R * a / 255 << 16) | (color.G * a / 255 << 8) | (color.B * a / 255);
 		}
 
 		#endregion

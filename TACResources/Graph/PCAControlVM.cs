@@ -24,7 +24,6 @@ namespace TACResources.Graph
 		protected PCADataRow[] _currentPCARows;
 		private PCAData _pca;
 		private int _refreshFlag;
-		private bool _showPCAOptions = true;
 		private string _colorByColumn;
 
 		public PCAControlVM(TableVM table, ViewerSetting settings)
@@ -70,11 +69,7 @@ namespace TACResources.Graph
 		/// <summary>
 		/// Whether the PCA options apply (not to precomputed coordinates).
 		/// </summary>
-		public bool ShowPCAOptions
-		{
-			get { return _showPCAOptions; }
-			set { SetField(ref _showPCAOptions, value); }
-		}
+		public bool ShowPCAOptions { get; set; } = true;
 
 		/// <summary>
 		/// Key of the factor column whose values colour the points; saved with the settings.

@@ -28,7 +28,7 @@ namespace TACResources.Table
 	}
 
 	/// <summary>
-	/// Colours cells by a pass/fail value: <see cref="PassBrush"/> when it passes, <see cref="FailBrush"/> when not.
+	/// Colours cells by a pass/fail value: <see cref="PassBrush"/> when it passes, red when not.
 	/// </summary>
 	public class PassFailBackgroundConverter : CellBackgroundConverter
 	{
@@ -41,8 +41,6 @@ namespace TACResources.Table
 
 		public Brush PassBrush { get; set; } = TableConstants.PassBrush;
 
-		public Brush FailBrush { get; set; } = TableConstants.FailBrush;
-
 		protected override Brush GetBackground(IRow row)
 		{
 			bool passed;
@@ -50,7 +48,7 @@ namespace TACResources.Table
 			{
 				return null;
 			}
-			return passed ? PassBrush : FailBrush;
+			return passed ? PassBrush : TableConstants.FailBrush;
 		}
 	}
 
@@ -78,31 +76,6 @@ namespace TACResources.Table
 			var brush = new SolidColorBrush(_scale.ColorMap.GetColor(value));
 			brush.Freeze();
 			return brush;
-		}
-	}
-
-	/// <summary>
-	/// The text of a row's cell; the second value (the column's refresh flag) only makes it read again.
-	/// </summary>
-	internal class RowValueConverter : IMultiValueConverter
-	{
-		private readonly IValueRetriever<string> _retriever;
-
-		public RowValueConverter(IValueRetriever<string> retriever)
-		{
-			_retriever = retriever;
-		}
-
-		public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
-		{
-			string text;
-			var row = values[0] as IRow;
-			return row != null && _retriever.TryGetValue(row, out text) ? text : string.Empty;
-		}
-
-		public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
-		{
-			throw new NotSupportedException();
 		}
 	}
 

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using TACLibrary.Table;
+using TACResources.Controls;
 using TACResources.ViewModels;
 
 namespace TACResources.Table
@@ -19,7 +20,6 @@ namespace TACResources.Table
 		protected readonly ITableAccessor _table;
 		protected readonly bool _inverse;
 		private readonly Action<ColumnVM, bool> _onCopyColumn;
-		private readonly List<ContrastVM> _contrasts;
 		private string _columnName;
 		private bool _isVisible = true;
 		private int _columnOrderIndex;
@@ -37,7 +37,6 @@ namespace TACResources.Table
 			ColumnInfo = columnInfo;
 			_columnName = filterName ?? columnInfo.ColumnName;
 			_onCopyColumn = onCopyColumn;
-			_contrasts = contrasts;
 			_inverse = inverse;
 			Filters = new ObservableCollection<FilterVM>();
 			Filterable = true;
@@ -234,7 +233,7 @@ namespace TACResources.Table
 		public virtual FrameworkElementFactory GetCellFactory(TableVM table)
 		{
 			var factory = new FrameworkElementFactory(typeof(TextBlock));
-			var text = new MultiBinding { Converter = new RowValueConverter(GetStringValueRetriever()) };
+			var text = new MultiBinding { Converter = new RefreshableRowConverter<string>(GetStringValueRetriever()) };
 			text.Bindings.Add(new Binding { Mode = BindingMode.OneTime });
 			text.Bindings.Add(new Binding(nameof(RefreshFlag)) { Mode = BindingMode.OneWay, Source = this });
 			factory.SetBinding(TextBlock.TextProperty, text);
@@ -291,16 +290,6 @@ namespace TACResources.Table
 		public override IValueRetriever<float> GetFloatValueRetriever()
 		{
 			return new ParentRowRetriever<float>(base.GetFloatValueRetriever(), false);
-		}
-
-		public override IValueRetriever<double> GetDoubleValueRetriever()
-		{
-			return new ParentRowRetriever<double>(base.GetDoubleValueRetriever(), false);
-		}
-
-		public override IValueRetriever<int> GetIntValueRetriever()
-		{
-			return new ParentRowRetriever<int>(base.GetIntValueRetriever(), false);
 		}
 
 		public override IValueRetriever<long> GetLongValueRetriever()

@@ -128,7 +128,6 @@ namespace TACResources.Table
 		private const string CURRENT_CONTRAST_KEY = "CurrentContrastIndex";
 		private readonly ViewerSetting _settings;
 		private ContrastVM _currentContrast;
-		private bool _hasFactorContrasts;
 
 		public ContrastSelectionVM(IEnumerable<Contrast> contrasts, ViewerSetting settings)
 		{
@@ -139,7 +138,6 @@ namespace TACResources.Table
 				factor.BaseLine = settings.Get(GetBaseLineKey(factor), factor.BaseLine);
 				factor.InverseFactor = settings.Get(GetInverseFactorKey(factor), factor.InverseFactor);
 			}
-			_hasFactorContrasts = AllContrasts.Any(c => c is FactorContrastVM);
 			int index = settings.Get(CURRENT_CONTRAST_KEY, -1);
 			_currentContrast = AllContrasts.FirstOrDefault(c => c.ContrastIndex == index) ?? ComparisonContrasts.FirstOrDefault() ?? AllContrasts.FirstOrDefault();
 		}
@@ -161,12 +159,8 @@ namespace TACResources.Table
 			}
 		}
 
-		/// <summary>Whether factor contrasts are offered for choice.</summary>
-		public bool HasFactorContrasts
-		{
-			get { return _hasFactorContrasts; }
-			set { SetField(ref _hasFactorContrasts, value); }
-		}
+		/// <summary>Set by the target mapping (to false); nothing reads it, as its combo box lists <see cref="ComparisonContrasts"/>.</summary>
+		public bool HasFactorContrasts { get; set; }
 
 		public ContrastVM CurrentContrast
 		{

@@ -44,7 +44,7 @@ namespace TACResources.Table
 	/// </summary>
 	public class NumberFilterVM : FilterVM
 	{
-		private static readonly string[] _modes = { "<", ">", "Equals" };
+		internal static readonly string[] Modes = { "<", ">", "Equals" };
 
 		public NumberFilterVM(string filterString = null, string selectedMode = "<")
 			: base(filterString, selectedMode)
@@ -53,7 +53,7 @@ namespace TACResources.Table
 
 		public override bool IsValid
 		{
-			get { return _modes.Contains(SelectedMode) && Utils.ParseFloat_EN(FilterString).HasValue; }
+			get { return Modes.Contains(SelectedMode) && Utils.ParseFloat_EN(FilterString).HasValue; }
 		}
 
 		internal override bool Passes(bool hasValue, object value)
@@ -79,7 +79,7 @@ namespace TACResources.Table
 	/// </summary>
 	public class StringFilterVM : FilterVM
 	{
-		private static readonly string[] _modes = { "Equals", "Contains", "In List" };
+		internal static readonly string[] Modes = { "Equals", "Contains", "In List" };
 
 		public StringFilterVM(string filterString = null, string selectedMode = "Equals")
 			: base(filterString, selectedMode)
@@ -88,7 +88,7 @@ namespace TACResources.Table
 
 		public override bool IsValid
 		{
-			get { return _modes.Contains(SelectedMode) && !string.IsNullOrEmpty(FilterString); }
+			get { return Modes.Contains(SelectedMode) && !string.IsNullOrEmpty(FilterString); }
 		}
 
 		/// <summary>A list filter matches one of several values; the summary shows its mode only.</summary>

@@ -55,16 +55,7 @@ namespace TACResources.Table
 			_info = info;
 		}
 
-		public ColumnIdentifier ColumnID { get { return _info.ColumnID; } }
 		public string ColumnName { get { return _info.ColumnName; } }
-		public TableColumnType ColumnType { get { return _info.ColumnType; } }
-		public string GUID { get { return _info.GUID; } }
-		public bool IsNullable { get { return true; } }
-		public TableValueType ValueType { get { return _info.ValueType; } }
-
-		public void Load()
-		{
-		}
 
 		public void Save()
 		{

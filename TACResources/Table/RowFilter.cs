@@ -85,11 +85,6 @@ namespace TACResources.Table
 			_filters = filters.Where(f => f.IsValid).ToList();
 		}
 
-		public bool IsEmpty
-		{
-			get { return _filters.Count == 0; }
-		}
-
 		public bool Passes(IRow row)
 		{
 			IComparable value;

@@ -34,7 +34,6 @@ namespace TACResources.Table
 		private ITableAccessor _subTableAccessor;
 		private ContrastVM _currentContrast;
 		private RowVM _rowToScrollTo;
-		private RowVM _selectionAnchor;
 		private TableViewSetting _currentView;
 		private bool _initialized;
 		#endregion
@@ -638,24 +637,16 @@ namespace TACResources.Table
 			}
 			foreach (var column in CurrentColumns)
 			{
-				string text;
-				info.Add(Tuple.Create(column.ColumnName, column.GetStringValueRetriever().TryGetValue(row, out text) ? text : string.Empty));
+				info.Add(Tuple.Create(column.ColumnName, ResourceUtils.GetValue(column.GetStringValueRetriever(), row, string.Empty)));
 			}
 			return info;
 		}
 
-		/// <summary>Selects a row as a click does: alone; with <paramref name="extend"/> the rows from the last clicked one; with <paramref name="toggle"/> adding or removing it.</summary>
+		/// <summary>Selects a row as a click does: alone, or with <paramref name="toggle"/> adding or removing it. No caller extends a range (<paramref name="extend"/> is always false).</summary>
 		public void SelectRowWithModifiers(RowVM row, bool extend = false, bool toggle = false)
 		{
 			if (row == null)
 			{
-				return;
-			}
-			if (extend && _selectionAnchor != null && Collection.Contains(_selectionAnchor) && Collection.Contains(row))
-			{
-				int from = Collection.IndexOf(_selectionAnchor);
-				int to = Collection.IndexOf(row);
-				Collection.Select(Collection.GetRange(Math.Min(from, to), Math.Abs(to - from) + 1));
 				return;
 			}
 			if (toggle)
@@ -671,7 +662,6 @@ namespace TACResources.Table
 			{
 				Collection.Select(row);
 			}
-			_selectionAnchor = row;
 		}
 
 		public void ScrollToSelection()
@@ -775,11 +765,7 @@ namespace TACResources.Table
 			var retrievers = columns.Select(c => c.GetStringValueRetriever(includeAllPrecision)).ToList();
 			foreach (var row in rows)
 			{
-				yield return string.Join("\t", retrievers.Select(r =>
-				{
-					string text;
-					return r.TryGetValue(row, out text) ? text : string.Empty;
-				}));
+				yield return string.Join("\t", retrievers.Select(r => ResourceUtils.GetValue(r, row, string.Empty)));
 			}
 		}
 

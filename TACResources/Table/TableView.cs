@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
+using TACResources.ViewModels;
 
 namespace TACResources.Table
 {
@@ -31,9 +32,7 @@ namespace TACResources.Table
 				IsReadOnly = true,
 				SelectionMode = DataGridSelectionMode.Extended,
 				SelectionUnit = DataGridSelectionUnit.FullRow,
-				CanUserSortColumns = true,
-				CanUserReorderColumns = true,
-				CanUserResizeColumns = true,
+				CanUserReorderColumns = false,
 				HeadersVisibility = DataGridHeadersVisibility.Column,
 				GridLinesVisibility = DataGridGridLinesVisibility.Vertical,
 				VerticalGridLinesBrush = TableConstants.CellBorderBrush,
@@ -44,7 +43,6 @@ namespace TACResources.Table
 			_grid.RowStyle = CreateRowStyle();
 			_grid.Sorting += OnSorting;
 			_grid.SelectionChanged += OnGridSelectionChanged;
-			_grid.ColumnReordered += (s, e) => OnColumnsReordered();
 			_grid.MouseDoubleClick += OnGridDoubleClick;
 			_grid.PreviewKeyDown += OnGridKeyDown;
 			_rowMenu.Opened += OnRowMenuOpened;
@@ -139,9 +137,7 @@ namespace TACResources.Table
 			var header = new TextBlock
 			{
 				Text = column.Filters.Any(f => f.IsValid) ? column.ColumnName + " \u25BC" : column.ColumnName,
-				ToolTip = column.ColumnName,
 				Foreground = column.ColorIndex == 1 ? Brushes.DarkBlue : Brushes.Black,
-				Tag = column,
 			};
 			var menu = new ContextMenu();
 			menu.Items.Add(CreateMenuItem("Copy Column", () => column.Copy(false)));
@@ -157,8 +153,6 @@ namespace TACResources.Table
 					_table.RaiseCurrentColumnsChanged();
 				}));
 			}
-			menu.Items.Add(new Separator());
-			menu.Items.Add(CreateMenuItem("Hide Column", () => column.IsVisible = false));
 			header.ContextMenu = menu;
 			return header;
 		}
@@ -179,21 +173,12 @@ namespace TACResources.Table
 			e.Column.SortDirection = column.SortDirection == ColumnSortDirection.Ascending ? ListSortDirection.Ascending : ListSortDirection.Descending;
 		}
 
-		private void OnColumnsReordered()
-		{
-			foreach (var gridColumn in _grid.Columns)
-			{
-				var column = ((FrameworkElement)gridColumn.Header).Tag as ColumnVM;
-				column.ColumnOrderIndex = gridColumn.DisplayIndex;
-			}
-		}
-
 		private void AddFilter(ColumnVM column)
 		{
 			FilterVM filter = column.IsNumericColumn ? (FilterVM)new NumberFilterVM() : new StringFilterVM();
 			var modes = new ComboBox
 			{
-				ItemsSource = column.IsNumericColumn ? new[] { "<", ">", "Equals" } : new[] { "Equals", "Contains", "In List" },
+				ItemsSource = column.IsNumericColumn ? NumberFilterVM.Modes : StringFilterVM.Modes,
 				SelectedItem = filter.SelectedMode,
 				Width = 90,
 			};
@@ -327,13 +312,6 @@ namespace TACResources.Table
 						_table.DeleteView(view);
 					}
 				}));
-				viewButton.ContextMenu.Items.Add(CreateMenuItem("Show All Columns", () =>
-				{
-					foreach (var column in _table.AllColumns)
-					{
-						column.IsVisible = true;
-					}
-				}));
 				_toolBar.Children.Add(viewButton);
 			}
 			if (_table.ShowFilterOptions)
@@ -379,11 +357,10 @@ namespace TACResources.Table
 
 		private static string AskText(string title, string label, string text)
 		{
-			var box = new TextBox { Text = text ?? string.Empty, Width = 260, Margin = new Thickness(0, 4, 0, 0) };
-			var content = new StackPanel { Margin = new Thickness(10) };
-			content.Children.Add(new TextBlock { Text = label });
-			content.Children.Add(box);
-			return DialogService.Instance.ShowDialog(title, content, DialogButton.OKCancel) == true ? box.Text : null;
+			using (var dialog = new InputBoxDialogVM(title, label, null, StringComparison.Ordinal) { Text = text })
+			{
+				return dialog.ShowDialog() == true ? dialog.Text ?? string.Empty : null;
+			}
 		}
 
 		private static MenuItem CreateMenuItem(string header, Action action)

@@ -16,18 +16,17 @@ namespace TACResources.ViewModels
 	{
 		private readonly string _prompt;
 		private readonly StringComparison _comparison;
+		private readonly bool _isEditable;
+		private readonly List<string> _items;
 		private string _text;
-
-		public bool IsEditable { get; private set; }
-		public List<string> Items { get; private set; }
 
 		public ComboBoxDialogVM(string title, string prompt, bool editable, List<string> items, string initialItem, StringComparison comparison)
 			: base(title, new Size(360, 170), new DialogWindowOptions(DialogButton.OKCancel, showTitleBar: false))
 		{
 			_prompt = prompt;
 			_comparison = comparison;
-			IsEditable = editable;
-			Items = items;
+			_isEditable = editable;
+			_items = items;
 			_text = FindItem(initialItem) ?? (editable ? initialItem : items.FirstOrDefault());
 		}
 
@@ -39,7 +38,7 @@ namespace TACResources.ViewModels
 
 		private string FindItem(string text)
 		{
-			return text == null ? null : Items.FirstOrDefault(i => string.Equals(i, text, _comparison));
+			return text == null ? null : _items.FirstOrDefault(i => string.Equals(i, text, _comparison));
 		}
 
 		public override void OnWindowClosing(CancelEventArgs e)
@@ -52,7 +51,7 @@ namespace TACResources.ViewModels
 		{
 			StackPanel panel = new StackPanel();
 			panel.Children.Add(new TextBlock { Text = _prompt, Margin = new Thickness(0, 0, 0, 5) });
-			ComboBox box = new ComboBox { IsEditable = IsEditable, ItemsSource = Items };
+			ComboBox box = new ComboBox { IsEditable = _isEditable, ItemsSource = _items };
 			box.SetBinding(ComboBox.TextProperty, new Binding("Text") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
 			box.Loaded += (s, e) => box.Focus();
 			panel.Children.Add(box);

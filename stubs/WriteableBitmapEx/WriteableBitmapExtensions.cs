@@ -1,5 +1,5 @@
 // Replacement for the outside library WriteableBitmapEx (extension methods on WriteableBitmap and Color): only the
-// members the project calls (ChromosomeControl, ColumnDendrogramControl, GeneDendrogramControl, ScatterPlotControl),
+// members the project calls (ChromosomeControl, ColumnDendrogramControl, GeneDendrogramControl, ScatterPlotControl, TACResources GraphControl),
 // written from the callers. Pixels are written straight to the back buffer; coordinates outside the bitmap are clipped.
 using System.Runtime.InteropServices;
 

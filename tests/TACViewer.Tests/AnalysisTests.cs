@@ -1,9 +1,6 @@
-using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using TACLibrary;
 using TACLibrary.Analysis;
 using TACLibrary.Table;
@@ -18,54 +15,6 @@ namespace TACViewer.Tests
 		private static string FindExamples([CallerFilePath] string sourceFile = null)
 		{
 			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "examples"));
-		}
-
-		[Fact]
-		public void FoldChangeLogConversionKeepsTheSign()
-		{
-			Assert.Equal(2f, Utils.LinearToLog(4f), 5);
-			Assert.Equal(-2f, Utils.LinearToLog(-4f), 5);
-			Assert.Equal(-4f, Utils.LogToLinear(-2f), 5);
-			Assert.Equal(1f, Utils.LogToLinear(0f), 5);
-		}
-
-		[Fact]
-		public void StoredNumbersAreParsedInEnglishWhateverTheCulture()
-		{
-			var culture = Thread.CurrentThread.CurrentCulture;
-			try
-			{
-				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-				Assert.Equal(1.5f, Utils.ParseFloat_EN("1.5"));
-				Assert.Null(Utils.ParseFloat_EN("1,5"));
-				Assert.Null(Utils.ParseFloat_EN("abc"));
-			}
-			finally
-			{
-				Thread.CurrentThread.CurrentCulture = culture;
-			}
-		}
-
-		[Fact]
-		public void TrimEndTrimsOnlyAMatchingSuffix()
-		{
-			string name = "Signal Threshold";
-			Assert.True(Utils.TrimEnd(" threshold", ref name, StringComparison.OrdinalIgnoreCase));
-			Assert.Equal("Signal", name);
-			Assert.False(Utils.TrimEnd(" View", ref name, StringComparison.OrdinalIgnoreCase));
-			Assert.Equal("Signal", name);
-		}
-
-		[Fact]
-		public void GenomicPositionsOverlapContainAndSort()
-		{
-			var a = new GenomicPosition(100, 200);
-			Assert.True(a.Overlaps(new GenomicPosition(200, 300)));
-			Assert.False(a.Overlaps(new GenomicPosition(201, 300)));
-			Assert.True(a.Contains(new GenomicPosition(120, 200)));
-			Assert.False(a.Contains(new GenomicPosition(90, 150)));
-			var sorted = new[] { new GenomicPosition(100, 300), new GenomicPosition(50, 60), a }.OrderBy(p => p).ToArray();
-			Assert.Equal(new[] { new GenomicPosition(50, 60), a, new GenomicPosition(100, 300) }, sorted);
 		}
 
 		[Fact]

@@ -34,28 +34,11 @@ namespace TACViewer.Tests
 			}
 		}
 
+		/// <summary>
+		/// The rows are given shuffled: each keeps its place in the result and its factors.
+		/// </summary>
 		[Fact]
-		public void Compute_SmallMatrix_GivesKnownComponentsAndShares()
-		{
-			using (var result = new TACResult(WriteResult()))
-			{
-				var pca = PCAData.Compute(Enumerable.Range(0, 4).Select(i => new PCADataRow_TACResult("S" + (i + 1), i, result, false)).ToArray());
-
-				double[] pc1 = { -3, -1, 1, 3 }, pc2 = { 1, -1, -1, 1 };
-				// A component's sign is arbitrary; take it from the last sample.
-				double sign1 = Math.Sign(pca.Values[3, 0]), sign2 = Math.Sign(pca.Values[3, 1]);
-				for (int i = 0; i < 4; i++)
-				{
-					Assert.Equal(pc1[i], sign1 * pca.Values[i, 0], 4);
-					Assert.Equal(pc2[i], sign2 * pca.Values[i, 1], 4);
-					Assert.Equal(0, pca.Values[i, 2], 4);
-				}
-				Assert.Equal(new[] { "PC1 (83.3%)", "PC2 (16.7%)", "PC3 (0.0%)" }, new[] { pca.XLabel, pca.YLabel, pca.ZLabel });
-			}
-		}
-
-		[Fact]
-		public void Compute_ShuffledRows_KeepTheirOrderAndFactors()
+		public void Compute_ShuffledRows_GiveKnownComponentsSharesAndFactors()
 		{
 			using (var result = new TACResult(WriteResult()))
 			{
@@ -63,12 +46,16 @@ namespace TACViewer.Tests
 				var rows = order.Select(i => new PCADataRow_TACResult("S" + (i + 1), i, result, loadFactors: true)).ToArray();
 				var pca = PCAData.Compute(rows);
 
-				double[] pc1 = { -3, -1, 1, 3 };
-				double sign = Math.Sign(pca.Values[0, 0]);
+				double[] pc1 = { -3, -1, 1, 3 }, pc2 = { 1, -1, -1, 1 };
+				// A component's sign is arbitrary; take it from the first row (sample S4).
+				double sign1 = Math.Sign(pca.Values[0, 0]), sign2 = Math.Sign(pca.Values[0, 1]);
 				for (int i = 0; i < order.Length; i++)
 				{
-					Assert.Equal(pc1[order[i]], sign * pca.Values[i, 0], 4);
+					Assert.Equal(pc1[order[i]], sign1 * pca.Values[i, 0], 4);
+					Assert.Equal(pc2[order[i]], sign2 * pca.Values[i, 1], 4);
+					Assert.Equal(0, pca.Values[i, 2], 4);
 				}
+				Assert.Equal(new[] { "PC1 (83.3%)", "PC2 (16.7%)", "PC3 (0.0%)" }, new[] { pca.XLabel, pca.YLabel, pca.ZLabel });
 				Assert.Equal(new[] { "B", "A", "A", "B" }, rows.Select(r => r.Factors["Group"]));
 			}
 		}

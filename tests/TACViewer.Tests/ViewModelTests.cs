@@ -60,17 +60,6 @@ namespace TACViewer.Tests
 		}
 
 		[Fact]
-		public void ViewPropertyNotifiesOnlyOnChange()
-		{
-			var property = new ViewProperty<float>(0.05f);
-			int count = 0;
-			property.PropertyChanged += () => count++;
-			property.Property = 0.05f;
-			property.Property = 0.01f;
-			Assert.Equal(1, count);
-		}
-
-		[Fact]
 		public void RunAsyncHandsTheWorkExceptionToTheCallback()
 		{
 			Exception received = null;

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using TACLibrary;
 using TACLibrary.Table;
-using TACLibrary.Threshold;
 using TACViewerLibrary;
 using TACViewerLibrary.Graph.ChrSummary;
 using TACViewerLibrary.Sample;
@@ -23,23 +22,6 @@ namespace TACViewer.Tests
 		private static string Examples([CallerFilePath] string sourceFile = null)
 		{
 			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(sourceFile), "..", "..", "examples"));
-		}
-
-		/// <summary>
-		/// What TACViewerVM.Load reads before it builds a view decides which views the example gets.
-		/// </summary>
-		[Fact]
-		public void LoadReadsTheExampleAsTheViewerDoes()
-		{
-			using (var result = new TACResult(Path.Combine(Examples(), "Example.tacx")))
-			{
-				var thresholds = new SampleThresholdTable(result.ConfigVersion, result.TableManager.GetTableAccessor("sample_table"));
-				Assert.NotEmpty(thresholds.Thresholds);
-				Assert.True(result.TableManager.Tables.Any(t => t.TableName == "tc_table") && result.ContrastMatrix != null);
-				Assert.Contains(result.TableManager.Tables, t => t.TableName == "pj_table");
-				Assert.NotEqual(AnalysisType.Text, result.AnalysisType);
-				Assert.Equal(-1, result.Settings.Get("SelectedResultViewIndex", -1));
-			}
 		}
 
 		[Fact]
@@ -70,21 +52,6 @@ namespace TACViewer.Tests
 
 			Assert.Equal(new[] { row0, row1, row2 }, Enumerable.Range(0, 3).Select(i => column.GetValue(i)).ToArray());
 			Assert.False(column.TryGetValue(3, out _));
-		}
-
-		/// <summary>
-		/// The sample text columns are offered by the clustering plot as Character and by the box plot
-		/// and line graphs as String, so both names must be one value type.
-		/// </summary>
-		[Fact]
-		public void CharacterAndStringAreOneValueType()
-		{
-			Assert.Equal(TableValueType.String, (TableValueType)Enum.Parse(typeof(TableValueType), "Character"));
-			using (var result = new TACResult(Path.Combine(Examples(), "Example.tacx")))
-			{
-				var samples = result.TableManager.GetTableAccessor("sample_table");
-				Assert.Equal(TableValueType.Character, samples.Columns.First(c => c.ColumnID.ColumnKey == "Condition").ValueType);
-			}
 		}
 
 		/// <summary>
@@ -149,13 +116,7 @@ namespace TACViewer.Tests
 		{
 			private readonly bool?[] _values;
 			public Column(bool?[] values) { _values = values; }
-			public ColumnIdentifier ColumnID { get { return null; } }
 			public string ColumnName { get { return null; } }
-			public TableColumnType ColumnType { get { return TableColumnType.Analysis; } }
-			public string GUID { get { return null; } }
-			public bool IsNullable { get { return true; } }
-			public TableValueType ValueType { get { return TableValueType.Boolean; } }
-			public void Load() { }
 			public void Save() { }
 			public void RemoveValue(int rowIndex) { }
 			public void SetValue(int rowIndex, bool value) { }

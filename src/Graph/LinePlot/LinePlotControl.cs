@@ -38,12 +38,6 @@ namespace TACViewerLibrary.Graph.LinePlot
 			SetBinding(LinesProperty, new Binding("Lines"));
 		}
 
-		public int RefreshFlag
-		{
-			get { return (int)GetValue(RefreshFlagProperty); }
-			set { SetValue(RefreshFlagProperty, value); }
-		}
-
 		public GraphRange Range
 		{
 			get { return (GraphRange)GetValue(RangeProperty); }

@@ -160,7 +160,7 @@ namespace TACViewerLibrary.Graph.LinePlot
 		/// <summary>
 		/// The sample (row) a point belongs to.
 		/// </summary>
-		public RowVM GetRow(LineDataVM point)
+		private RowVM GetRow(LineDataVM point)
 		{
 			int index = _transpose ? point.Index : point.Line.Index;
 			return index >= 0 && index < _rows.Length ? _rows[index] : null;

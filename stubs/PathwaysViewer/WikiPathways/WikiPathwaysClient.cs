@@ -106,7 +106,7 @@ namespace WikiPathways.Client
 	/// <summary>
 	/// The local folder the stand-in service serves.
 	/// </summary>
-	public sealed class PathwayFolder
+	internal sealed class PathwayFolder
 	{
 		public const string FolderVariable = "WIKIPATHWAYS_FOLDER";
 		private static readonly Regex IdAndRevision = new Regex(@"_(WP\d+)_(\d+)$");
