@@ -10,8 +10,9 @@ using System.Windows.Media;
 namespace TACResources.Graph
 {
 	/// <summary>
-	/// Common part of the plot controls: the axis ranges, point size and refresh flag (bound by
-	/// default to the same-named properties of the DataContext), the hit boxes of the drawn items,
+	/// Common part of the plot controls: the axis ranges, point size, refresh flag and grid
+	/// settings (bound by default to the same-named properties of the DataContext), the grid, the
+	/// hit boxes of the drawn items,
 	/// and the mouse handling that reports hovering, clicks and lasso selections to the subclass.
 	/// </summary>
 	public abstract class GraphControlBase<T> : Control
@@ -24,6 +25,14 @@ namespace TACResources.Graph
 			typeof(GraphControlBase<T>), new FrameworkPropertyMetadata(10, FrameworkPropertyMetadataOptions.AffectsRender));
 		public static readonly DependencyProperty RefreshFlagProperty = DependencyProperty.Register("RefreshFlag", typeof(int),
 			typeof(GraphControlBase<T>), new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsRender));
+		public static readonly DependencyProperty ShowGridXProperty = DependencyProperty.Register("ShowGridX", typeof(bool),
+			typeof(GraphControlBase<T>), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
+		public static readonly DependencyProperty ShowGridYProperty = DependencyProperty.Register("ShowGridY", typeof(bool),
+			typeof(GraphControlBase<T>), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
+		public static readonly DependencyProperty NumOfTicksXProperty = DependencyProperty.Register("NumOfTicksX", typeof(int),
+			typeof(GraphControlBase<T>), new FrameworkPropertyMetadata(5, FrameworkPropertyMetadataOptions.AffectsRender));
+		public static readonly DependencyProperty NumOfTicksYProperty = DependencyProperty.Register("NumOfTicksY", typeof(int),
+			typeof(GraphControlBase<T>), new FrameworkPropertyMetadata(5, FrameworkPropertyMetadataOptions.AffectsRender));
 
 		private static readonly Pen _lassoPen = CreateLassoPen();
 
@@ -46,6 +55,10 @@ namespace TACResources.Graph
 			SetBinding(RangeYProperty, new Binding("RangeY"));
 			SetBinding(LabelSizeProperty, new Binding("LabelSize"));
 			SetBinding(RefreshFlagProperty, new Binding("RefreshFlag"));
+			SetBinding(ShowGridXProperty, new Binding("ShowGridX"));
+			SetBinding(ShowGridYProperty, new Binding("ShowGridY"));
+			SetBinding(NumOfTicksXProperty, new Binding("NumOfTicksX"));
+			SetBinding(NumOfTicksYProperty, new Binding("NumOfTicksY"));
 			DataContextChanged += (s, e) => InvalidateVisual();
 			AddVisualChild(_lassoVisual);
 		}
@@ -92,7 +105,7 @@ namespace TACResources.Graph
 		protected abstract ImageSource RenderImage(int width, int height);
 
 		/// <summary>
-		/// Draws the data; the lasso is drawn by its own child visual on top.
+		/// Draws the grid and over it the data; the lasso is drawn by its own child visual on top.
 		/// </summary>
 		protected override void OnRender(DrawingContext drawingContext)
 		{
@@ -105,6 +118,8 @@ namespace TACResources.Graph
 			if (width <= 0 || height <= 0)
 				return;
 
+			GraphGrid.Draw(drawingContext, new Size(width, height), (bool)GetValue(ShowGridXProperty), (int)GetValue(NumOfTicksXProperty),
+				(bool)GetValue(ShowGridYProperty), (int)GetValue(NumOfTicksYProperty));
 			ImageSource image = RenderImage(width, height);
 			drawingContext.DrawImage(image, new Rect(0, 0, image.Width, image.Height));
 		}

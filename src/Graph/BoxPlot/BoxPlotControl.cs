@@ -20,6 +20,10 @@ namespace TACViewerLibrary.Graph.BoxPlot
 			new FrameworkPropertyMetadata(GraphRange.Default, FrameworkPropertyMetadataOptions.AffectsRender));
 		public static readonly DependencyProperty RefreshFlagProperty = DependencyProperty.Register(nameof(RefreshFlag), typeof(int), typeof(BoxPlotControl),
 			new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsRender));
+		public static readonly DependencyProperty ShowGridYProperty = DependencyProperty.Register(nameof(ShowGridY), typeof(bool), typeof(BoxPlotControl),
+			new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
+		public static readonly DependencyProperty NumOfTicksYProperty = DependencyProperty.Register(nameof(NumOfTicksY), typeof(int), typeof(BoxPlotControl),
+			new FrameworkPropertyMetadata(5, FrameworkPropertyMetadataOptions.AffectsRender));
 
 		private static readonly Pen _pen = new Pen(Brushes.Black, 1);
 		private readonly TupleGraphToolTip _toolTip = new TupleGraphToolTip();
@@ -42,6 +46,21 @@ namespace TACViewerLibrary.Graph.BoxPlot
 			set { SetValue(RefreshFlagProperty, value); }
 		}
 
+		/// <summary>
+		/// Grid lines at the ticks of the Y scale beside the plot, drawn under the boxes.
+		/// </summary>
+		public bool ShowGridY
+		{
+			get { return (bool)GetValue(ShowGridYProperty); }
+			set { SetValue(ShowGridYProperty, value); }
+		}
+
+		public int NumOfTicksY
+		{
+			get { return (int)GetValue(NumOfTicksYProperty); }
+			set { SetValue(NumOfTicksYProperty, value); }
+		}
+
 		public BoxPlotControl()
 		{
 			ToolTip = _toolTip;
@@ -58,6 +77,7 @@ namespace TACViewerLibrary.Graph.BoxPlot
 		protected override void OnRender(DrawingContext drawingContext)
 		{
 			drawingContext.DrawRectangle(Brushes.White, null, new Rect(0, 0, ActualWidth, ActualHeight));
+			GraphGrid.Draw(drawingContext, RenderSize, false, 0, ShowGridY, NumOfTicksY);
 			var buckets = Buckets;
 			if (buckets == null || buckets.Length == 0)
 				return;
