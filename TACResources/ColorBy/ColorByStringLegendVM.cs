@@ -13,11 +13,21 @@ namespace TACResources.ColorBy
 	{
 		private readonly Dictionary<string, Brush> _brushes = new Dictionary<string, Brush>();
 
-		/// <param name="title">Unused: nothing shows the legend, only its brushes are taken.</param>
 		public ColorByStringLegendVM(string title, IEnumerable<string> values)
 		{
+			Title = title;
 			foreach (string value in values.Where(v => v != null).Distinct())
 				_brushes.Add(value, ResourceUtils.IndexToBrush2(_brushes.Count));
+		}
+
+		public string Title { get; private set; }
+
+		/// <summary>
+		/// Each value (Key) with its brush (Value), in first-seen order.
+		/// </summary>
+		public IEnumerable<KeyValuePair<string, Brush>> Items
+		{
+			get { return _brushes; }
 		}
 
 		public Brush GetBrush(string value)

@@ -34,6 +34,15 @@ namespace TACViewerLibrary.Graph.ClusteringPlot
 			_scrollViewer.ScrollToVerticalOffset(firstRow * _heatmap.ActualHeight / vm.Data.RowCount);
 		}
 
+		/// <summary>
+		/// The sample dendrogram opens its own cluster menu on a right-click; the view's Save/Print
+		/// menu must not open over it and close it (the gene dendrogram marks the click handled).
+		/// </summary>
+		private void ColumnDendrogram_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+		{
+			e.Handled = true;
+		}
+
 		private void Print_Click(object sender, RoutedEventArgs e)
 		{
 			PrintHelper.Print(VisualControl, "TAC");

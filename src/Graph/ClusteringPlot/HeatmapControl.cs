@@ -1,17 +1,29 @@
 using System;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
+using TACResources;
 using TACResources.ColorScale;
 
 namespace TACViewerLibrary.Graph.ClusteringPlot
 {
 	/// <summary>
 	/// The heat map of a clustering plot: one cell per row and displayed column, coloured by the
-	/// plot's colour scale. Hovering reports the cell to the view model and a click selects it.
+	/// plot's colour scale. Hovering reports the cell to the view model, whose details of it
+	/// (MouseOverInfo) show in a tooltip, and a click selects it.
 	/// </summary>
 	public class HeatmapControl : SelectableClusteringControl
 	{
+		private readonly TupleGraphToolTip _toolTip = new TupleGraphToolTip { Placement = PlacementMode.Relative };
+
+		public HeatmapControl()
+		{
+			_toolTip.PlacementTarget = this;
+			// Readable over the coloured cells.
+			_toolTip.SetBackground(Colors.WhiteSmoke.GetAlphaColor(0.9).ToBrush());
+		}
+
 		public static readonly DependencyProperty ColorScaleProperty = DependencyProperty.Register(nameof(ColorScale), typeof(FloatColorScaleVM), typeof(HeatmapControl),
 			new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender, OnColorScaleChanged));
 
@@ -53,8 +65,20 @@ namespace TACViewerLibrary.Graph.ClusteringPlot
 		protected override void OnNormalMouseMove(Point pt, int itemIndex, HierarchicalClusteringData data, double actualWidth, double percentageToShow, double viewportHeight, double itemsToShow, double itemHeight)
 		{
 			var vm = DataContext as ClusteringPlotVM;
-			if (vm != null)
-				vm.MouseOverItem = new Tuple<int, int>(itemIndex, GetColumn(pt, data));
+			if (vm == null)
+				return;
+			vm.MouseOverItem = new Tuple<int, int>(itemIndex, GetColumn(pt, data));
+			// Below and right of the pointer, clear of the cell under it.
+			_toolTip.SetData(vm.MouseOverInfo);
+			_toolTip.HorizontalOffset = pt.X + 6;
+			_toolTip.VerticalOffset = pt.Y + 20;
+			_toolTip.IsOpen = _toolTip.HasData;
+		}
+
+		protected override void OnDragStart()
+		{
+			_toolTip.IsOpen = false;
+			base.OnDragStart();
 		}
 
 		protected override void OnMouseLeave(MouseEventArgs e)
@@ -62,6 +86,7 @@ namespace TACViewerLibrary.Graph.ClusteringPlot
 			var vm = DataContext as ClusteringPlotVM;
 			if (vm != null)
 				vm.MouseOverItem = null;
+			_toolTip.IsOpen = false;
 			base.OnMouseLeave(e);
 		}
 

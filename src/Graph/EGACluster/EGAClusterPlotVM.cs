@@ -18,6 +18,14 @@ namespace TACViewerLibrary.Graph.EGACluster
         private readonly TACResult _tacResult;
         public EGAClusterControlVM Control { get; private set; }
 
+        /// <summary>
+        /// The sample table's factor columns, the ones Control.ColorByColumn can colour by.
+        /// </summary>
+        public IEnumerable<ColumnVM> ColorByColumns
+        {
+            get { return Table.AllColumns.Where(c => c.ColumnType == TACLibrary.Table.TableColumnType.FactorText); }
+        }
+
         public EGAClusterPlotVM(TableVM table, TACResult tacResult, ViewerSetting settings):
             base("Cluster Plot", table, null, null, null, null, settings, null)
         {

@@ -34,13 +34,19 @@ namespace TACViewerLibrary.Graph.LinePlot
             }
         }
 
+        /// <summary>
+        /// Its lines, or, for a colour group of a transposed graph (whose lines are columns), the
+        /// samples whose points take its colour (PointCount).
+        /// </summary>
         public int Count
         {
             get
             {
-                return Lines.Count;
+                return Lines.Count + PointCount;
             }
         }
+
+        public int PointCount { get; set; }
 
 
         public LinePlotColorGroup(string name, Color color)

@@ -9,13 +9,13 @@ namespace TACViewerLibrary.Graph.LinePlot
 {
 	/// <summary>
 	/// Draws the lines (or, for a bar plot, the bars) of the LinePlotVM it sits on, over the Y
-	/// range, with x positions spaced as LinePlotXLabelControl places its labels. Points of
-	/// selected samples are drawn larger in magenta; clicking a point selects its sample.
+	/// range, with x positions spaced as LinePlotXLabelControl places its labels. Points are
+	/// LabelSize across; those of selected samples are drawn larger in magenta; clicking a point
+	/// selects its sample.
 	/// </summary>
 	public class LinePlotControl : FrameworkElement
 	{
 		private const double SideMargin = 20;
-		private const double PointRadius = 3;
 
 		public static readonly DependencyProperty RefreshFlagProperty = DependencyProperty.Register("RefreshFlag", typeof(int), typeof(LinePlotControl),
 			new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsRender));
@@ -55,6 +55,11 @@ namespace TACViewerLibrary.Graph.LinePlot
 			get { return DataContext as LinePlotVM; }
 		}
 
+		private double PointRadius
+		{
+			get { return VM.LabelSize / 2.0; }
+		}
+
 		/// <summary>
 		/// The x of point index k of count points: spread between the side margins, or centred
 		/// when there is one.
@@ -82,9 +87,9 @@ namespace TACViewerLibrary.Graph.LinePlot
 				return;
 
 			dc.PushClip(new RectangleGeometry(new Rect(RenderSize)));
+			var gridPen = new Pen(Brushes.LightGray, 1);
 			if (vm.ShowGridY && vm.NumOfTicksY > 1)
 			{
-				var gridPen = new Pen(Brushes.LightGray, 1);
 				for (int i = 0; i < vm.NumOfTicksY; i++)
 				{
 					double y = Math.Round(GetY(range.Min + i * (range.Max - range.Min) / (vm.NumOfTicksY - 1))) + 0.5;
@@ -94,6 +99,17 @@ namespace TACViewerLibrary.Graph.LinePlot
 
 			bool bars = vm.GraphType == GraphType.BarPlot;
 			int count = lines[0].Data.Length;
+			// The X grid stands on the x positions, on every step-th one so that at most
+			// NumOfTicksX lines are drawn (all of them when there are no more).
+			if (vm.ShowGridX && vm.NumOfTicksX > 1)
+			{
+				int step = Math.Max(1, (int)Math.Ceiling((count - 1) / (double)(vm.NumOfTicksX - 1)));
+				for (int k = 0; k < count; k += step)
+				{
+					double x = Math.Round(GetX(k, count)) + 0.5;
+					dc.DrawLine(gridPen, new Point(x, 0), new Point(x, RenderSize.Height));
+				}
+			}
 			double slot = count <= 1 ? RenderSize.Width / 2 : (RenderSize.Width - 2 * SideMargin) / (count - 1);
 			double barWidth = slot * 0.8 / lines.Length;
 			for (int l = 0; l < lines.Length; l++)

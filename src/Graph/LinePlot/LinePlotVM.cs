@@ -244,7 +244,7 @@ namespace TACViewerLibrary.Graph.LinePlot
 			}
 
 			// Grouped by colour: one legend entry per value, listing its lines (or, transposed,
-			// naming the colour of its points).
+			// counting the samples whose points take its colour).
 			if (groupNames != null)
 			{
 				foreach (var g in groupIndices)
@@ -252,6 +252,8 @@ namespace TACViewerLibrary.Graph.LinePlot
 					var group = new LinePlotColorGroup(g.Key, ResourceUtils.IndexToColor2(g.Value));
 					if (!_transpose)
 						group.Lines.AddRange(lines.Where((line, i) => groupNames[i] == g.Key));
+					else
+						group.PointCount = groupNames.Count(name => name == g.Key);
 					legend.Groups.Add(group);
 				}
 			}

@@ -29,6 +29,14 @@ namespace TACViewerLibrary.Graph.PCA
 
         public ICommand PerformPCACommand { get; private set; }
 
+        /// <summary>
+        /// The sample table's factor columns, the ones PCA.ColorByColumn can colour by.
+        /// </summary>
+        public IEnumerable<ColumnVM> ColorByColumns
+        {
+            get { return Table.AllColumns.Where(c => c.ColumnType == TACLibrary.Table.TableColumnType.FactorText); }
+        }
+
         public override bool HasRangeX { get { return false; } }
 
         public override bool HasRangeY { get { return false; } }
