@@ -62,7 +62,7 @@ namespace TACViewerLibrary.AltSplice.GenomicView {
 			get { return _pc; }
 			private set {
 				_pc = value;
-				OnPropertyChanged("PC");
+				OnPropertyChanged("PC", "GeneInfos");
 			}
 		}
 

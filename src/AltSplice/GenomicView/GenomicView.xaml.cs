@@ -402,6 +402,9 @@ namespace TACViewerLibrary.AltSplice.GenomicView {
         /// <param name="sender">DockPanel</param>
         /// <param name="e">Mouse event data</param>
         private void _mainPanel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
+            // The sample track takes its own clicks and lassos, so a press there starts no zoom drag
+            // that would take its mouse capture.
+            if (e.OriginalSource is SampleView.SampleLinePlotControl) { return; }
             // A drag starts only when the panel has a real height, because the rectangle is
             // stretched to that height.
             if (this._mainPanel != null && this._mouseDragRectangle != null && !double.IsNaN(this._mainPanel.ActualHeight) && !double.IsInfinity(this._mainPanel.ActualHeight) && this._mainPanel.ActualHeight > 0) {
