@@ -84,6 +84,17 @@ namespace TACViewer.Tests
 		}
 
 		[Fact]
+		public async Task DeletedPathwayIsGoneWhenTheCacheIsReopened()
+		{
+			Serve("Hs_Test_pathway_WP1_5.gpml");
+			await new PathwayDocumentReader((await List(true)).Single()).ReadDocumentInfoAsync();
+
+			(await List(true)).Single().Delete();
+
+			Assert.Empty(await List(false));
+		}
+
+		[Fact]
 		public async Task UnknownOrganismEndsInitializationWithAnErrorAndNoPathways()
 		{
 			Environment.SetEnvironmentVariable("WIKIPATHWAYS_FOLDER", _served);

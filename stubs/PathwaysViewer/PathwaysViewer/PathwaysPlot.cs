@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
-using System.Windows.Markup;
 using System.Windows.Media;
 using GPML;
 using Pathways;
@@ -20,23 +19,11 @@ namespace PathwaysViewer
 {
 	/// <summary>
 	/// The pathway viewer: a filtered, sorted list of pathways on the left and the selected
-	/// pathway drawn on the right, decorated by the configured plugins.
+	/// pathway drawn on the right, decorated by the configured plugins. The list items are drawn
+	/// by the host's DataTemplate for the item type, found in the host's resources.
 	/// </summary>
 	public class PathwaysPlot : UserControl
 	{
-		private const string ItemTemplate =
-			"<DataTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml'>" +
-			"<StackPanel x:Name='Root'>" +
-			"<TextBlock Text='{Binding Name}' FontWeight='Bold' TextWrapping='Wrap'/>" +
-			"<StackPanel Orientation='Horizontal'>" +
-			"<TextBlock><TextBlock.Text><MultiBinding StringFormat='{}{0} up, {1} down, significance {2:F2} '>" +
-			"<Binding Path='UpSetsCount'/><Binding Path='DownSetsCount'/><Binding Path='Significance'/></MultiBinding></TextBlock.Text></TextBlock>" +
-			"<Button Content='Update' Command='{Binding Update}' Margin='2,0'/><Button Content='Delete' Command='{Binding Delete}'/>" +
-			"</StackPanel></StackPanel>" +
-			"<DataTemplate.Triggers><DataTrigger Binding='{Binding IsHighlighted}' Value='True'>" +
-			"<Setter TargetName='Root' Property='Background' Value='LightYellow'/></DataTrigger></DataTemplate.Triggers>" +
-			"</DataTemplate>";
-
 		private readonly ObservableCollection<IPathwayListItem> _items = new ObservableCollection<IPathwayListItem>();
 		private readonly ListCollectionView _view;
 		private readonly ListBox _list;
@@ -49,7 +36,8 @@ namespace PathwaysViewer
 		public PathwaysPlot()
 		{
 			_view = new ListCollectionView(_items) { Filter = item => Configuration.PathwaysListFilters.Accepts((IPathwayListItem)item, _search.Text) };
-			_list = new ListBox { ItemsSource = _view, ItemTemplate = (DataTemplate)XamlReader.Parse(ItemTemplate) };
+			_list = new ListBox { ItemsSource = _view, HorizontalContentAlignment = HorizontalAlignment.Stretch };
+			ScrollViewer.SetHorizontalScrollBarVisibility(_list, ScrollBarVisibility.Disabled);
 			_list.SelectionChanged += async (s, e) => await LoadDocumentAsync(_list.SelectedItem as IPathwayListItem);
 			_search.TextChanged += (s, e) => _view.Refresh();
 			_sortBy.SelectionChanged += (s, e) => ApplySort();

@@ -64,7 +64,7 @@ namespace TACViewerLibrary.Graph.WikiPathways.Cache
         {
             lock (_cacheItems)
             {
-                _cacheItems.Remove( item );
+                _cacheItems.RemoveAll( i => i.Id == item.Id );
                 SaveChanges();
             }
         }

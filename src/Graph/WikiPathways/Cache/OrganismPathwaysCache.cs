@@ -135,8 +135,8 @@ namespace TACViewerLibrary.Graph.WikiPathways.Cache
         }
 
         /// <summary>
-        /// The index entry is matched from the info alone, so it must rebuild the same file name as
-        /// when the item was added.
+        /// The index entry is matched by id; the file name is rebuilt from the info as when the item
+        /// was added.
         /// </summary>
         public void RemoveItem(IPathwayInfo info)
         {
