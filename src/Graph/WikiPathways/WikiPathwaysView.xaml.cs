@@ -29,6 +29,12 @@ namespace TACViewerLibrary.Graph.WikiPathways {
         /// </summary>
         private WikiPathwaysGraphVM ViewModel => DataContext as WikiPathwaysGraphVM;
 
+        private FoldChangeLegend FoldChangeLegendControl {
+            get {
+                return (FoldChangeLegend)this.Resources["FoldChangeLegend"];
+            }
+        }
+
         public WikiPathwaysView () {
             InitializeComponent();
             IsVisibleChanged += WikiPathwaysView_IsVisibleChanged;
