@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
+using TACResources;
 using TACResources.Graph;
 
 namespace TACViewerLibrary.Graph.LinePlot
@@ -87,15 +88,7 @@ namespace TACViewerLibrary.Graph.LinePlot
 				return;
 
 			dc.PushClip(new RectangleGeometry(new Rect(RenderSize)));
-			var gridPen = new Pen(Brushes.LightGray, 1);
-			if (vm.ShowGridY && vm.NumOfTicksY > 1)
-			{
-				for (int i = 0; i < vm.NumOfTicksY; i++)
-				{
-					double y = Math.Round(GetY(range.Min + i * (range.Max - range.Min) / (vm.NumOfTicksY - 1))) + 0.5;
-					dc.DrawLine(gridPen, new Point(0, y), new Point(RenderSize.Width, y));
-				}
-			}
+			GraphGrid.Draw(dc, RenderSize, false, 0, vm.ShowGridY, vm.NumOfTicksY);
 
 			bool bars = vm.GraphType == GraphType.BarPlot;
 			int count = lines[0].Data.Length;
@@ -107,7 +100,7 @@ namespace TACViewerLibrary.Graph.LinePlot
 				for (int k = 0; k < count; k += step)
 				{
 					double x = Math.Round(GetX(k, count)) + 0.5;
-					dc.DrawLine(gridPen, new Point(x, 0), new Point(x, RenderSize.Height));
+					dc.DrawLine(ResourceUtils.LightGrayPen, new Point(x, 0), new Point(x, RenderSize.Height));
 				}
 			}
 			double slot = count <= 1 ? RenderSize.Width / 2 : (RenderSize.Width - 2 * SideMargin) / (count - 1);

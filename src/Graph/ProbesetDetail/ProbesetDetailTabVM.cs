@@ -294,7 +294,7 @@ namespace TACViewerLibrary.Graph.ProbesetDetail
             {
                 // A zero-height range, which happens when every signal is 0, is widened by one on
                 // each side before rounding.
-                rangeY = new GraphRange(rangeY.Max + 1, rangeY.Max - 1);
+                rangeY = new GraphRange(rangeY.Min - 1, rangeY.Max + 1);
             }
             rangeY = GraphHelper.RoundToNiceRange(rangeY, NumOfTicksX);
         }
