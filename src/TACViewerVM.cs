@@ -47,6 +47,7 @@ namespace TACViewerLibrary
 		#endregion
 
 		private TACResult _tacResult;
+		private bool _loaded;
 		private bool _ignoreTableSelectionChanged;
 
 		public TACViewerVM()
@@ -126,6 +127,7 @@ namespace TACViewerLibrary
 				// activation does not go through OnViewIsActiveChanged.
 				foreach (ResultViewVM view in ResultViews)
 					view.IsActiveChanged += OnViewIsActiveChanged;
+				_loaded = true;
 			}
 		}
         
@@ -260,8 +262,9 @@ namespace TACViewerLibrary
 					if (_tacResult != null)
 					{
 						// The result is saved even after a crash; only the view and contrast
-						// settings above are skipped.
-						_tacResult.Save();
+						// settings above are skipped. A result whose load failed is left as it was.
+						if (_loaded)
+							_tacResult.Save();
 						_tacResult.Dispose();
 					}
 

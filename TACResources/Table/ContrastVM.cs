@@ -92,6 +92,12 @@ namespace TACResources.Table
 
 		public event EventHandler InverseFactorChanged;
 
+		/// <summary>The subgroup names, which the baseline is chosen from.</summary>
+		public List<string> SubGroupNames
+		{
+			get { return Enumerable.Range(0, SubGroupCount).Select(GetSubGroupName).ToList(); }
+		}
+
 		/// <summary>The name of the baseline subgroup.</summary>
 		public string BaseLine
 		{

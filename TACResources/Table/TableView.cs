@@ -153,8 +153,28 @@ namespace TACResources.Table
 					_table.RaiseCurrentColumnsChanged();
 				}));
 			}
+			menu.Items.Add(new Separator());
+			menu.Items.Add(CreateMenuItem("Hide Column", () => SetColumnVisible(column, false)));
+			var show = new MenuItem { Header = "Show Column" };
+			menu.Items.Add(show);
+			menu.Opened += (s, e) =>
+			{
+				show.Items.Clear();
+				foreach (var hidden in _table.AllColumns.Where(c => !c.IsVisible).OrderBy(c => c.ColumnOrderIndex))
+				{
+					show.Items.Add(CreateMenuItem(hidden.ColumnName, () => SetColumnVisible(hidden, true)));
+				}
+				show.IsEnabled = show.Items.Count > 0;
+			};
 			header.ContextMenu = menu;
 			return header;
+		}
+
+		/// <summary>Shows or hides a column; the table's state and "Save View As" keep it.</summary>
+		private void SetColumnVisible(ColumnVM column, bool visible)
+		{
+			column.IsVisible = visible;
+			_table.RaiseCurrentColumnsChanged();
 		}
 
 		private void OnSorting(object sender, DataGridSortingEventArgs e)

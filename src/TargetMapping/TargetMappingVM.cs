@@ -56,7 +56,13 @@ namespace TACViewerLibrary.TargetMapping {
             _validatedContent = new ViewProperty<bool>(ConfigService.Instance.GetConfigValueBool("InteractionUseValidatedContents", null, true));
             _validatedContent.Property = settings.Get("Interaction_ValidatedContent", _validatedContent.Property);
             _validatedContent.PropertyChanged += _validatedContent_PropertyChanged;
+            RemoveCommand = new GenericCommand(RemoveTab);
         }
+
+        /// <summary>
+        /// Closes the interaction tab (raises OnRemoved).
+        /// </summary>
+        public System.Windows.Input.ICommand RemoveCommand { get; private set; }
 
         /// <summary>
         /// Toggling validated content reloads the same target file, since the links depend on the
