@@ -104,7 +104,9 @@ namespace TACResources.Table
 			get { return _baseLine; }
 			set
 			{
-				if (SetField(ref _baseLine, value))
+				// The baseline chooser's ComboBox writes null when its items change under it (another
+				// factor contrast takes the same view); a factor always keeps a baseline.
+				if (value != null && SetField(ref _baseLine, value))
 				{
 					BaseLineChanged?.Invoke(this, EventArgs.Empty);
 				}
