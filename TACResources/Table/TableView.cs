@@ -162,7 +162,7 @@ namespace TACResources.Table
 				show.Items.Clear();
 				foreach (var hidden in _table.AllColumns.Where(c => !c.IsVisible).OrderBy(c => c.ColumnOrderIndex))
 				{
-					show.Items.Add(CreateMenuItem(hidden.ColumnName, () => SetColumnVisible(hidden, true)));
+					show.Items.Add(CreateMenuItem(hidden.ColumnName.Replace("_", "__"), () => SetColumnVisible(hidden, true)));
 				}
 				show.IsEnabled = show.Items.Count > 0;
 			};

@@ -204,7 +204,7 @@ namespace TACViewerLibrary.Graph.LinePlot
 
 			var retrievers = _columns.Select(c => c.GetFloatValueRetriever()).ToArray();
 			var groupNames = GetColorGroups(_rows);
-			var groupIndices = groupNames.Distinct().Select((name, i) => new { name, i }).ToDictionary(g => g.name, g => g.i);
+			var groupIndices = groupNames?.Distinct().Select((name, i) => new { name, i }).ToDictionary(g => g.name, g => g.i);
 			var legend = new LinePlotColorLegend();
 			var lines = new List<LineVM>();
 

@@ -225,8 +225,8 @@ namespace TACViewerLibrary.Graph.WikiPathways {
             var overlayBitmap = data.GetOverlayBitmap(dpi, exportParameters.ExportPathwayZoomed);
             var histogramBitmap = data.GetHistogramBitmap(dpi);
             var legend = FoldChangeLegendControl;
-            var legendBitmap = GraphicsExportHelper.CreateControlBitmap(legend, legend.ActualWidth, legend.ActualHeight, dpi,
-                                                                        dpi);
+            var legendBitmap = Dispatcher.Invoke(() => GraphicsExportHelper.CreateControlBitmap(legend, legend.ActualWidth, legend.ActualHeight, dpi,
+                                                                        dpi));
 
 
             // Freezing makes the bitmaps readable from this worker thread; it is done on the
