@@ -160,8 +160,7 @@ namespace TACViewerLibrary.AltSplice
 
         /// <summary>
         /// Keeps the end of the text and replaces the beginning with "...". When the box is
-        /// narrower than the ellipsis, only the first character is drawn, and only if it fits. An
-        /// empty string throws on text[0].
+        /// narrower than the ellipsis, only the first character is drawn, and only if it fits.
         /// </summary>
         public static void DrawLeftTrimmedText(DrawingContext drawingContext, Rect location, string text)
         {
@@ -173,7 +172,7 @@ namespace TACViewerLibrary.AltSplice
             double width = location.Width - 5;
             if (width < _ellipseWidth)
             {
-                if (GetFontIndexAndWidth(text[0]).Width <= width + 3)
+                if (text.Length > 0 && GetFontIndexAndWidth(text[0]).Width <= width + 3)
                 {
                     formattedText = GetFormattedText(text[0].ToString());
                     drawingContext.DrawText(formattedText, new Point(Math.Round(location.X + location.Width / 2 - formattedText.Width / 2), height));
@@ -219,7 +218,7 @@ namespace TACViewerLibrary.AltSplice
                 }
                 // When not even one trailing character fits, the first character is drawn on its
                 // own.
-                if (glyphIndexes.Count <= 0)
+                if (glyphIndexes.Count <= 0 && text.Length > 0)
                 {
                     formattedText = GetFormattedText(text[0].ToString());
                 }
