@@ -24,8 +24,8 @@ namespace TACViewerLibrary.AltSplice.GenomicView
 
         private void Copy_Position_Click(object sender, RoutedEventArgs e)
         {
-            // Only _ex is checked here, so a null _pc will throw.
-            if (_ex != null)
+            // Both _pc and _ex are checked here before use.
+            if (_pc != null && _ex != null)
             {
                 string text = GenomicPosition.ToFormattedString(_pc.GeneInfo.Chromosome, _ex.Position, _pc.Strand);
                 ResourceUtils.SetClipboardText(text, true);
