@@ -405,7 +405,7 @@ namespace TACViewerLibrary.AltSplice.Splicing3DLineGraph
                 // gives no width, so the second check pads it by 1 on each side.
                 if (rangeY.Min == rangeY.Max)
                 {
-                    rangeY = new GraphRange(rangeY.Max + Math.Abs(rangeY.Max), rangeY.Max - Math.Abs(rangeY.Min));
+                    rangeY = new GraphRange(rangeY.Min - Math.Abs(rangeY.Min), rangeY.Max + Math.Abs(rangeY.Max));
                 }
                 if (rangeY.Min == rangeY.Max)
                 {
