@@ -125,6 +125,7 @@ namespace TACViewerLibrary.Annotations
             set
             {
                 _selectedAnnotation = value;
+                Error = null;
                 if (_selectedAnnotation == null)
                 {
                     Collection = new List<AnnotationNodeVM>(0);
@@ -320,9 +321,8 @@ namespace TACViewerLibrary.Annotations
             }
             catch (Exception ex)
             {
-                // On failure the dialog shows the message and an empty list. Error is cleared only
-                // when the selection becomes null, so it stays set after a later file loads
-                // successfully.
+                // On failure the dialog shows the message and an empty list. Error is cleared
+                // whenever a selection is assigned, before the file is loaded.
                 Error = ex.Message;
                 return new List<AnnotationNodeVM>(0);
             }
