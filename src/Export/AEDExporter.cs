@@ -198,10 +198,10 @@ namespace TACViewerLibrary.Export
 								row.Add(string.Empty);							//conf marker count
 								row.Add(foldChangeVal.ToString(Utils.EnglishCulture));
 								// Each column is added only when its source is present. The
-								// p-value cell is left out when the value is NaN, which leaves
-								// that line one cell shorter than the header.
-								if (!float.IsNaN(pValue))
-									row.Add(pValue.ToString(Utils.EnglishCulture));
+								// p-value cell is left empty when the value is NaN, which keeps
+								// that line aligned with the header.
+								if (pvalValRetriever != null)
+									row.Add(float.IsNaN(pValue) ? string.Empty : pValue.ToString(Utils.EnglishCulture));
 								if (geneSymbolRetriever != null)
 									row.Add(geneSymbol);
 
