@@ -95,21 +95,20 @@ namespace TACViewerLibrary.Export
         public bool ColumnsOnly
         {
             get { return _columnOption == ExportColumnOption.ColumnsOnly; }
-            // Unlike the row setters, these ignore the value, so even setting false selects this
-            // option.
-            set { ColumnOption = ExportColumnOption.ColumnsOnly; }
+            // Like the row setters, only a true value selects this option.
+            set { if (value) ColumnOption = ExportColumnOption.ColumnsOnly; }
         }
 
         public bool SampleSignalsOnly
         {
             get { return _columnOption == ExportColumnOption.SampleSignalsOnly; }
-            set { ColumnOption = ExportColumnOption.SampleSignalsOnly; }
+            set { if (value) ColumnOption = ExportColumnOption.SampleSignalsOnly; }
         }
 
         public bool BothColumnsAndSignals
         {
             get { return _columnOption == ExportColumnOption.BothColumnsAndSignals; }
-            set { ColumnOption = ExportColumnOption.BothColumnsAndSignals; }
+            set { if (value) ColumnOption = ExportColumnOption.BothColumnsAndSignals; }
         }
 
         public bool HasSamples { get; private set; }
