@@ -95,6 +95,20 @@ namespace TACViewer.Tests
 		}
 
 		[Fact]
+		public async Task PathwaysWhoseNamesShareTheTextBeforeADotAreCachedApart()
+		{
+			foreach (string id in new[] { "WP1", "WP2" })
+				File.WriteAllText(Path.Combine(_served, Organism, "Hs_" + id + "_1.gpml"), Gpml.Replace("Test pathway", "Signaling 2.0 of " + id));
+			foreach (CachedPathwayInfo listed in await List(true))
+				await new PathwayDocumentReader(listed).ReadDocumentInfoAsync();
+
+			CachedPathwayInfo[] cached = await List(false);
+			Assert.Equal(2, cached.Length);
+			foreach (CachedPathwayInfo pathway in cached)
+				Assert.Contains(pathway.Name, System.Text.Encoding.UTF8.GetString(await pathway.Source.GetPathwayAsync()));
+		}
+
+		[Fact]
 		public async Task UnknownOrganismEndsInitializationWithAnErrorAndNoPathways()
 		{
 			Environment.SetEnvironmentVariable("WIKIPATHWAYS_FOLDER", _served);

@@ -117,9 +117,8 @@ namespace TACViewerLibrary.Graph.WikiPathways.Cache
         {
             var sFile = GetSafeFileName(info.Name + "_" + info.Id);
             sFile = Path.Combine(_folder, sFile);
-            // ChangeExtension replaces anything after the last dot, so a name containing a dot
-            // loses its tail here.
-            sFile = Path.ChangeExtension(sFile, "gpml");
+            // The extension is appended, so a name containing a dot keeps its full text here.
+            sFile = sFile + ".gpml";
             return sFile;
         }
 
