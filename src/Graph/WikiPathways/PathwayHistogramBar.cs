@@ -308,8 +308,8 @@ namespace TACViewerLibrary.Graph.WikiPathways
 		private double DecreaseFontSizeToFit(FormattedText ft, double size)
 		{
 			double maxHeight = GetTextHeight();
-			while (ft.Height > maxHeight)
-				ft.SetFontSize(size = size - 0.1);
+			while (ft.Height > maxHeight && !IsSizeLessOrEqualToZero(size = size - 0.1))
+				ft.SetFontSize(size);
 			return size;
 		}
 
