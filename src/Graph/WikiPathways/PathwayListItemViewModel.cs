@@ -156,12 +156,16 @@ namespace TACViewerLibrary.Graph.WikiPathways
         public async Task LoadAsync()
         {
             IsLoading = true;
-            // ConfigureAwait(false) means the following steps may run off the UI thread. Property
-            // notifications from here reach bindings from that thread.
-            PathwayDocumentInfo = await _documentReader.ReadDocumentInfoAsync().ConfigureAwait(false);
+            // ConfigureAwait(false) means the document is read off the UI thread. The gene map and
+            // bound properties are then updated on the thread that created this item.
+            var documentInfo = await _documentReader.ReadDocumentInfoAsync().ConfigureAwait(false);
 
-            LoadGenes();
-            UpdateProperties();
+            _dispatcher.Invoke(() =>
+            {
+                PathwayDocumentInfo = documentInfo;
+                LoadGenes();
+                UpdateProperties();
+            });
         }
 
         public async Task UpdatePathwayAsync()
