@@ -487,7 +487,7 @@ namespace TACViewerLibrary.Graph.WikiPathways
 		/// </summary>
 		private static bool IsGenesContains(IPathwayListItem itemViewModel, string searchText)
 		{
-			return itemViewModel.PathwayDocumentInfo != null && itemViewModel.PathwayDocumentInfo.GeneSymbols.Any(
+			return itemViewModel.PathwayDocumentInfo != null && itemViewModel.PathwayDocumentInfo.GeneSymbols != null && itemViewModel.PathwayDocumentInfo.GeneSymbols.Any(
 				gene => gene.Name.StartsWith(searchText));
 		}
 
