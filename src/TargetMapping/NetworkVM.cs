@@ -907,14 +907,16 @@ namespace TACViewerLibrary.TargetMapping
             {
                 // Root node values are not passed through Math.Abs, so a negative root fold change
                 // does not widen the range on its own.
-                maxValue = Math.Max(maxValue, GetFoldChange(node));
+                float nodeValue = GetFoldChange(node);
+                if (!float.IsNaN(nodeValue)) maxValue = Math.Max(maxValue, nodeValue);
                 foreach (MappingNode link in node.Links.Where(n => !_showFilteredOnly || !n.IsFilteredOut))
                 {
-                    maxValue = Math.Max(maxValue, Math.Abs(GetFoldChange(link)));
+                    float linkValue = Math.Abs(GetFoldChange(link));
+                    if (!float.IsNaN(linkValue)) maxValue = Math.Max(maxValue, linkValue);
                 }
             }
-            // NaN never raises maxValue through Math.Max here, so it can only come in as the
-            // starting value.
+            // NaN values are skipped above, so maxValue stays at the starting value only when no
+            // fold change was found.
             if (maxValue == float.MinValue) maxValue = 16;
             if (maxValue > 1) maxValue = (float)Math.Round(maxValue);
             ColorScale.UpdateAutoMinAndMax(-maxValue, maxValue);
