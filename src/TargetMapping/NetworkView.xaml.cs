@@ -737,7 +737,7 @@ namespace TACViewerLibrary.TargetMapping
 				var encoder = new BmpBitmapEncoder();
 				encoder.Frames.Add(BitmapFrame.Create(footerSource));
 				encoder.Save(stream);
-				footerImage = new Bitmap(stream);
+				using(var streamBitmap = new Bitmap(stream)) { footerImage = new Bitmap(streamBitmap); }
 			}
 			// MakeTransparent without arguments uses the bottom-left pixel as the transparent
 			// colour.
