@@ -82,7 +82,7 @@ namespace TACViewerLibrary.AltSplice.GenomicView {
 
 				// Above 500 samples the user must confirm with Yes; any other answer keeps the
 				// sample view hidden.
-				if (value && SampleView != null && _totalSampleCount > 500) {
+				if (value && SampleView != null && _totalSampleCount > VisualizationConstants.WARN_SHOW_SAMPLE_COUNT) {
 					var showDialog =
 						DialogService.Instance.ShowMessage(
 							"It might take some time to display a lot of samples. Are you sure you want to show sample signals?", "Show Sample Signals", DialogButton.YesNo);
@@ -261,7 +261,7 @@ namespace TACViewerLibrary.AltSplice.GenomicView {
 			_totalSampleCount = sampleTable.FullCollection.Length;
 			// Large sample sets start hidden, but a saved GenomicView_ShowSamplesView below
 			// overrides this.
-			if (_totalSampleCount > 500)
+			if (_totalSampleCount > VisualizationConstants.WARN_SHOW_SAMPLE_COUNT)
 				_showSampleView = false;
 
             GenomicViewMode viewMode;

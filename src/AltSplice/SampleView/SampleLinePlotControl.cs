@@ -299,7 +299,7 @@ namespace TACViewerLibrary.AltSplice.SampleView
                 // The bitmap starts 1px before the offset plus an 89px left margin, which is the
                 // same area the y-axis labels use. For example, offset 300.4 gives start 210, and
                 // offset 50 clamps to 0.
-                double horizontalStart = Math.Max(0, Math.Floor(horizOffset) - 1 - 89);
+                double horizontalStart = Math.Max(0, Math.Floor(horizOffset) - 1 - VisualizationConstants.Genomic_Track_LeftMargin);
                 // Covers from horizontalStart to one pixel past the right edge of the viewport.
                 // For example, offset 300.4 and viewport 500 gives ceil(801.4)=802, so
                 // 802-210+1=593px.
@@ -323,7 +323,7 @@ namespace TACViewerLibrary.AltSplice.SampleView
                 double fQ1 = bitmapHeight / (range.Max - range.Min);
                 double tickSeparation = (range.Max - range.Min) / TICK_COUNT;
 
-                double lowerLeftX = horizOffset - 89;
+                double lowerLeftX = horizOffset - VisualizationConstants.Genomic_Track_LeftMargin;
 
                 double lowerRightX = Math.Round(lowerLeftX + viewportWidth);
                 lowerLeftX = Math.Round(lowerLeftX);
@@ -351,12 +351,12 @@ namespace TACViewerLibrary.AltSplice.SampleView
                     int maxPsrsCount = samples[0].PSRs.Length;
 
                     // The rendering quality is traded for speed as the number of lines grows.
-                    if (nSamples < 30)
+                    if (nSamples < VisualizationConstants.HIGH_QUALITY_SAMPLE_THRESHOLD)
                     {
                         graph.PixelOffsetMode = PixelOffsetMode.HighQuality;
                         graph.SmoothingMode = SmoothingMode.HighQuality;
                     }
-                    else if (nSamples > 300)
+                    else if (nSamples > VisualizationConstants.LOW_QUALITY_SAMPLE_THRESHOLD)
                     {
                         graph.PixelOffsetMode = PixelOffsetMode.HighSpeed;
                         graph.SmoothingMode = SmoothingMode.HighSpeed;
@@ -489,11 +489,11 @@ namespace TACViewerLibrary.AltSplice.SampleView
 
                     // Labels are pinned to the left edge of the viewport (offset minus the 89px
                     // margin, plus 3px padding) so they stay visible while scrolling.
-                    drawingContext.DrawText(ttText, new Point(horizOffset - 89 + 3, formatedScoreY));
+                    drawingContext.DrawText(ttText, new Point(horizOffset - VisualizationConstants.Genomic_Track_LeftMargin + 3, formatedScoreY));
                 }
 
                 drawingContext.DrawRectangle(null, ResourceUtils.LightGrayPen,
-                    new Rect(Math.Round(horizOffset - 89) + 0.5, 0.5, Math.Floor(viewportWidth), Math.Floor(height)));
+                    new Rect(Math.Round(horizOffset - VisualizationConstants.Genomic_Track_LeftMargin) + 0.5, 0.5, Math.Floor(viewportWidth), Math.Floor(height)));
             }
             catch
             { }
