@@ -116,8 +116,8 @@ namespace TACViewerLibrary.Graph.ClusteringPlot
         /// <param name="itemWidth">Width of each sample.</param>
         /// <param name="rectWidth">Ceiling of actual width.</param>
         /// <param name="rectHeight">Ceiling of actual height.</param>
-        /// <param name="verticalStart">First item to show.</param>
-        /// <param name="verticalEnd">Last item to show.</param>
+        /// <param name="verticalStart">First pixel row to draw.</param>
+        /// <param name="verticalEnd">Last pixel row to draw.</param>
         protected override void Draw(DrawingContext drawingContext, HierarchicalClusteringData data, double actualWidth, double verticalOffset, double itemHeight, double itemWidth, int rectWidth, int rectHeight, int verticalStart, int verticalEnd)
         {
             // Widths of 3 or less leave no room past the 3 pixel text indent.
