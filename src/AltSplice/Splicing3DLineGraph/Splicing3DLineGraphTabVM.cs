@@ -529,10 +529,9 @@ namespace TACViewerLibrary.AltSplice.Splicing3DLineGraph
 
                         tuples.Add(new Tuple<RowVM, GenomicPosition>(row, psr.Position));
                     }
-                    // The forward strand sorts positions descending and the reverse strand
-                    // ascending, so the point index follows the position order set here and not
-                    // the table order.
-                    if (structure.PC.Strand == Strand.Forward)
+                    // The reverse strand sorts positions descending and any other ascending, so the
+                    // point index follows the transcript direction and not the table order.
+                    if (structure.PC.Strand == Strand.Reverse)
                     {
                         rows = tuples.OrderByDescending(t => t.Item2).Select(t => t.Item1).ToArray();
                     }

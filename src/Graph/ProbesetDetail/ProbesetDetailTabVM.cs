@@ -268,14 +268,14 @@ namespace TACViewerLibrary.Graph.ProbesetDetail
             double max = double.MinValue;
             foreach (var g in Groups)
             {
-                max = Math.Max(max, g.Signal);
+                if (!float.IsNaN(g.Signal)) max = Math.Max(max, g.Signal);
                 foreach (var sample in g.Samples)
                 {
-                    max = Math.Max(max, sample.Signal);
+                    if (!float.IsNaN(sample.Signal)) max = Math.Max(max, sample.Signal);
                 }
             }
-            // If max is still double.MinValue, there were no signals to take it from, so the
-            // default range is used.
+            // If max is still double.MinValue, there were no signals (NaN ones are skipped) to take
+            // it from, so the default range is used.
             if (Utils.IsMinOrMax(max))
             {
                 rangeY = GraphRange.Default;
